@@ -323,8 +323,8 @@ namespace ObroVik
 					}
 					else
 					{
-						// firstPsdkResumed is already false here, so a later restart raises
-						// ReturnFromBackgroundNewSession, not ReturnFromBackgroundRestartApp.
+						// firstPsdkResumed is already false here: a later restart raises
+						// ReturnFromBackgroundRestartApp.
 						sessionStartRequiredAfterResume = true;
 						if (firstPsdkResumed)
 						{
@@ -332,7 +332,7 @@ namespace ObroVik
 						}
 						else
 						{
-							ReturnFromBackgroundNewSession();
+							ReturnFromBackgroundRestartApp();
 						}
 					}
 					break;
@@ -427,7 +427,7 @@ namespace ObroVik
 
 		private void AttemptSessionStartOnLoad(string location)
         {
-            if (TTBehaviour.gameFlow.State == GameFlowState.MainMenu)
+            if (TTBehaviour.gameFlow.State == TTGameFlow.GameState.Menu)
             {
                 if (sessionStartEventPending)
                 {

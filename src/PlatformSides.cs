@@ -150,7 +150,7 @@ namespace ObroVik
         /// </summary>
         private void SetUpPlatformSize()
         {
-            if (this.dataHolder.generalData.godMode)
+            if (dataHolder.generalData.godMode)
             {
                 // Uses the current shrink cap, so a setup after a continue starts from the shrunk
                 // width.

@@ -57,6 +57,7 @@ namespace ObroVik
         public enum GameState
         {
             Menu,
+            NotRuning = Menu,
             StartPlay,
             Play,
             Pause,
@@ -76,6 +77,7 @@ namespace ObroVik
         public enum MenuState
         {
             Loading,
+            Intro,
             Main,
             GameOver,
             InRun,

@@ -22,6 +22,11 @@ namespace ObroVik
             base.Awake();
         }
 
+        public override void OnRunStart()
+        {
+            PromptRunStart();
+        }
+
         public void PromptRunStart()
         {
             // Overwritten on every call, so any inspector text for line two never shows.

@@ -1,0 +1,45 @@
+using UnityEngine;
+
+namespace ObroVik
+{
+    /// <summary>
+    /// Typed keys over PlayerPrefs; a bool is stored as the int 1 or 0.
+    /// </summary>
+    public static class TTPlayerPrefs
+    {
+        public static bool GetBool(string key, bool defaultValue = false)
+        {
+            return PlayerPrefs.GetInt(key, defaultValue ? 1 : 0) != 0;
+        }
+
+        public static void SetBool(string key, bool value)
+        {
+            PlayerPrefs.SetInt(key, value ? 1 : 0);
+        }
+
+        public static int GetInt(string key, int defaultValue = 0)
+        {
+            return PlayerPrefs.GetInt(key, defaultValue);
+        }
+
+        public static void SetInt(string key, int value)
+        {
+            PlayerPrefs.SetInt(key, value);
+        }
+
+        public static string GetString(string key, string defaultValue = "")
+        {
+            return PlayerPrefs.GetString(key, defaultValue);
+        }
+
+        public static void SetString(string key, string value)
+        {
+            PlayerPrefs.SetString(key, value);
+        }
+
+        public static void DeleteAll()
+        {
+            PlayerPrefs.DeleteAll();
+        }
+    }
+}

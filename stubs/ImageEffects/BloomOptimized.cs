@@ -1,0 +1,10 @@
+// Stand-in for Unity Standard Assets' BloomOptimized image effect: keeps its settings, draws nothing.
+using UnityEngine;
+
+namespace UnityStandardAssets.ImageEffects
+{
+	public class BloomOptimized : MonoBehaviour
+	{
+		public float threshold = 0.25f;
+	}
+}

@@ -1,0 +1,383 @@
+// Stand-in for the Unity engine: the frame loop and life cycle (EngineHost, Time, MonoBehaviour, coroutines, Invoke).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// The host's handle on the engine: it builds the scene with new GameObject/AddComponent, calls
+    /// StartScene once, then Frame for each frame of FrameSeconds.
+    /// </summary>
+    public static class EngineHost
+    {
+        public const float FrameSeconds = 1f / 60f;
+
+        internal static readonly List<GameObject> objects = new List<GameObject>();
+        internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        static readonly List<(MonoBehaviour mb, string name, double at)> invokes = new List<(MonoBehaviour, string, double)>();
+        static readonly List<(Object obj, double at)> doomed = new List<(Object, double)>();
+        static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        internal static bool started;
+
+        /// <summary>Awake to every component of active objects, then OnEnable to the enabled ones, then sceneLoaded.</summary>
+        public static void StartScene()
+        {
+            started = true;
+            var all = behaviours.ToArray();
+            foreach (var mb in all) if (Live(mb)) DoAwake(mb);
+            foreach (var mb in all) if (Live(mb) && mb.on && mb.awoken) Enable(mb);
+            SceneManagement.SceneManager.Loaded();
+        }
+
+        /// <summary>One frame: fixed steps with physics, Start, Update, Invoke and coroutines, LateUpdate, destroys.</summary>
+        public static void Frame()
+        {
+            Time.frameCount++;
+            Time.unscaledDeltaTime = FrameSeconds;
+            Time.ut += FrameSeconds;
+            Time.dt = FrameSeconds * Time.timeScale;
+            Time.t += Time.dt;
+            RunStarts();
+            while (Time.fixedDeltaTime > 0 && Time.ft + Time.fixedDeltaTime <= Time.t + 1e-7)
+            {
+                Time.ft += Time.fixedDeltaTime;
+                Time.inFixed = true;
+                Each("FixedUpdate");
+                Physics2D.Step(Time.fixedDeltaTime);
+                Time.inFixed = false;
+            }
+            RunStarts();
+            Each("Update");
+            foreach (var inv in invokes.OrderBy(i => i.at).ToArray())
+            {
+                if (inv.mb.destroyed) invokes.Remove(inv);
+                else if (Time.t >= inv.at && invokes.Remove(inv))
+                    if (!Send(inv.mb, inv.name, null, true))
+                        Debug.LogError("Trying to Invoke method: " + inv.mb.GetType().Name + "." + inv.name + " couldn't be called.");
+            }
+            RunCoroutines(false);
+            Each("LateUpdate");
+            RunCoroutines(true);
+            foreach (var d in doomed.ToArray())
+                if (d.at <= Time.t) { doomed.Remove(d); DestroyNow(d.obj); }
+            objects.RemoveAll(g => g.destroyed);
+            behaviours.RemoveAll(b => b.destroyed);
+            Input.EndFrame();
+        }
+
+        /// <summary>For Resources.Load; a GameObject leaves the scene with its hierarchy (a prefab).</summary>
+        public static void RegisterAsset(string path, Object asset)
+        {
+            Resources.registered[path] = asset;
+            if (asset is GameObject g) foreach (var x in g.GetComponentsInChildren<Transform>(true)) x.gameObject.inScene = false;
+        }
+
+        /// <summary>Sends OnApplicationPause(paused) to every component that has it.</summary>
+        public static void ApplicationPause(bool paused)
+        {
+            foreach (var mb in behaviours.ToArray()) if (mb.awoken && Live(mb)) Send(mb, "OnApplicationPause", paused);
+        }
+
+        internal static bool Live(Component c) => !c.destroyed && c.go.inScene && c.go.activeInHierarchy;
+
+        static void Each(string msg)
+        {
+            foreach (var mb in behaviours.ToArray()) if (mb.started && mb.on && Live(mb)) Send(mb, msg);
+        }
+
+        static void RunStarts()
+        {
+            foreach (var mb in behaviours.ToArray())
+                if (!mb.started && mb.awoken && mb.on && Live(mb)) { mb.started = true; Send(mb, "Start"); }
+        }
+
+        internal static MethodInfo Method(Type type, string name)
+        {
+            if (!methods.TryGetValue((type, name), out var m))
+            {
+                for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                    m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition);
+                methods[(type, name)] = m;
+            }
+            return m;
+        }
+
+        /// <summary>Calls a message by name, public or private; an exception is printed and the frame goes on.</summary>
+        internal static bool Send(MonoBehaviour mb, string name, object arg = null, bool noArgs = false)
+        {
+            var m = Method(mb.GetType(), name);
+            if (m == null || noArgs && m.GetParameters().Length > 0) return false;
+            try { m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : new[] { arg }, null); }
+            catch (Exception e) { Debug.LogException(e); }
+            return true;
+        }
+
+        static void DoAwake(MonoBehaviour mb)
+        {
+            if (mb.awoken) return;
+            mb.awoken = true;
+            Send(mb, "Awake");
+        }
+
+        static void Enable(MonoBehaviour mb)
+        {
+            if (mb.enableSent) return;
+            mb.enableSent = true;
+            Send(mb, "OnEnable");
+        }
+
+        static void Disable(MonoBehaviour mb)
+        {
+            if (!mb.enableSent) return;
+            mb.enableSent = false;
+            Send(mb, "OnDisable");
+        }
+
+        internal static void WakeOne(MonoBehaviour mb)
+        {
+            if (!started) return;
+            DoAwake(mb);
+            if (mb.on && Live(mb)) Enable(mb);
+        }
+
+        internal static void Wake(GameObject root)
+        {
+            if (root.activeInHierarchy) ActiveChanged(root, true);
+        }
+
+        internal static void EnabledChanged(MonoBehaviour mb)
+        {
+            if (!started || !mb.awoken || !Live(mb)) return;
+            if (mb.on) Enable(mb); else Disable(mb);
+        }
+
+        /// <summary>Awake (the first time) and OnEnable, or OnDisable and the end of coroutines, down the hierarchy.</summary>
+        internal static void ActiveChanged(GameObject go, bool nowActive)
+        {
+            if (!started || !go.inScene) return;
+            var list = new List<GameObject>();
+            Subtree(go.transform, list, false);
+            foreach (var g in list)
+                foreach (var c in g.comps.ToArray())
+                {
+                    if (!(c is MonoBehaviour mb) || mb.destroyed) continue;
+                    if (nowActive && g.activeInHierarchy)
+                    {
+                        DoAwake(mb);
+                        if (mb.on && g.activeInHierarchy) Enable(mb);
+                    }
+                    else if (!nowActive && !g.activeInHierarchy)
+                    {
+                        Disable(mb);
+                        StopCoroutines(mb, null);
+                    }
+                }
+        }
+
+        static void Subtree(Transform t, List<GameObject> list, bool all)
+        {
+            list.Add(t.gameObject);
+            foreach (var k in t.kids) if (all || k.gameObject.active) Subtree(k, list, all);
+        }
+
+        internal static void ScheduleDestroy(Object obj, float delay)
+        {
+            if (obj) doomed.Add((obj, Time.t + delay));
+        }
+
+        /// <summary>OnDisable and OnDestroy, then the object (and its children) equal null.</summary>
+        internal static void DestroyNow(Object obj)
+        {
+            if (!obj || obj is Transform) return;
+            if (obj is GameObject g)
+            {
+                var list = new List<GameObject>();
+                Subtree(g.transform, list, true);
+                foreach (var x in list) foreach (var c in x.comps.ToArray()) End(c);
+                foreach (var x in list) { x.destroyed = true; foreach (var c in x.comps) c.destroyed = true; }
+                g.transform.par?.kids.Remove(g.transform);
+            }
+            else if (obj is Component c)
+            {
+                End(c);
+                c.destroyed = true;
+                c.go.comps.Remove(c);
+            }
+            else obj.destroyed = true;
+        }
+
+        static void End(Component c)
+        {
+            if (!(c is MonoBehaviour mb)) return;
+            Disable(mb);
+            if (mb.awoken) Send(mb, "OnDestroy");
+            StopCoroutines(mb, null);
+            invokes.RemoveAll(i => i.mb == mb);
+        }
+
+        internal static void AddInvoke(MonoBehaviour mb, string name, float delay) => invokes.Add((mb, name, Time.t + delay));
+        internal static void CancelInvoke(MonoBehaviour mb, string name) => invokes.RemoveAll(i => i.mb == mb && (name == null || i.name == name));
+        internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Any(i => i.mb == mb && (name == null || i.name == name));
+
+        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string method)
+        {
+            if (!mb.go.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
+                return null;
+            }
+            var c = new Coroutine { owner = mb, root = routine, method = method };
+            c.stack.Push(routine);
+            coroutines.Add(c);
+            Step(c);
+            return c;
+        }
+
+        internal static void StopCoroutines(MonoBehaviour mb, Func<Coroutine, bool> which)
+        {
+            foreach (var c in coroutines) if (c.owner == mb && (which == null || which(c))) c.done = true;
+        }
+
+        /// <summary>Runs a coroutine to its next yield; a yielded IEnumerator runs nested, and the outer one waits for it.</summary>
+        static void Step(Coroutine c)
+        {
+            while (true)
+            {
+                var e = c.stack.Peek();
+                bool more;
+                try { more = e.MoveNext(); }
+                catch (Exception ex) { Debug.LogException(ex); c.done = true; return; }
+                if (c.done) return;
+                if (!more)
+                {
+                    c.stack.Pop();
+                    if (c.stack.Count == 0) { c.done = true; return; }
+                    continue;
+                }
+                if (e.Current is IEnumerator nested) { c.stack.Push(nested); continue; }
+                c.wait = e.Current;
+                c.frame = Time.frameCount;
+                if (c.wait is WaitForSeconds w) c.until = Time.t + w.seconds;
+                return;
+            }
+        }
+
+        static void RunCoroutines(bool endOfFrame)
+        {
+            foreach (var c in coroutines.ToArray())
+            {
+                if (c.done) continue;
+                if (c.owner.destroyed || !c.owner.go.activeInHierarchy) { c.done = true; continue; }
+                if (c.wait is WaitForEndOfFrame != endOfFrame) continue;
+                bool ready = c.wait switch
+                {
+                    WaitForSeconds _ => Time.frameCount > c.frame && Time.t >= c.until,
+                    Coroutine other => other.done,
+                    WaitForEndOfFrame _ => true,
+                    _ => Time.frameCount > c.frame,
+                };
+                if (ready) Step(c);
+            }
+            coroutines.RemoveAll(c => c.done);
+        }
+    }
+
+    public static class Time
+    {
+        internal static double t, ut, ft;
+        internal static float dt;
+        internal static bool inFixed;
+        /// <summary>Scaled game time; inside FixedUpdate, the fixed step's time.</summary>
+        public static float time => (float)(inFixed ? ft : t);
+        public static double timeAsDouble => inFixed ? ft : t;
+        public static float deltaTime => inFixed ? fixedDeltaTime : dt;
+        public static float fixedTime => (float)ft;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float timeScale { get; set; } = 1f;
+        public static float unscaledTime => (float)ut;
+        public static float unscaledDeltaTime { get; internal set; }
+        public static float realtimeSinceStartup => (float)ut;
+        public static int frameCount { get; internal set; }
+    }
+
+    public class YieldInstruction { }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+    /// <summary>Runs as a nested enumerator each frame until keepWaiting is false.</summary>
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        readonly float until;
+        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
+        public override bool keepWaiting => Time.realtimeSinceStartup < until;
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => !predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => predicate();
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour owner;
+        internal IEnumerator root;
+        internal string method;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal object wait;
+        internal int frame;
+        internal double until;
+        internal bool done;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool awoken, started, enableSent;
+
+        public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine, null);
+        public Coroutine StartCoroutine(string methodName, object value = null)
+        {
+            var m = EngineHost.Method(GetType(), methodName);
+            var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+            return EngineHost.StartCoroutine(this, routine, methodName);
+        }
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
+        public void StopCoroutine(IEnumerator routine) => EngineHost.StopCoroutines(this, c => c.root == routine);
+        public void StopCoroutine(string methodName) => EngineHost.StopCoroutines(this, c => c.method == methodName);
+        public void StopAllCoroutines() => EngineHost.StopCoroutines(this, null);
+
+        /// <summary>Calls the method by name after time seconds of game time.</summary>
+        public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time);
+        public void CancelInvoke() => EngineHost.CancelInvoke(this, null);
+        public void CancelInvoke(string methodName) => EngineHost.CancelInvoke(this, methodName);
+        public bool IsInvoking(string methodName) => EngineHost.IsInvoking(this, methodName);
+        public static void print(object message) => Debug.Log(message);
+    }
+}

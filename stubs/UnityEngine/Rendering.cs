@@ -1,0 +1,108 @@
+// Stand-in for the Unity engine: rendering (cameras, renderers, materials, animators); state is kept, nothing is drawn.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public bool orthographic;
+        public float orthographicSize = 5f;
+        public float fieldOfView = 60f;
+        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
+
+        /// <summary>The first active camera tagged MainCamera, else the first active camera.</summary>
+        public static Camera main
+        {
+            get
+            {
+                var all = FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
+                return all.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? all.FirstOrDefault();
+            }
+        }
+        public float aspect => (float)Screen.width / Screen.height;
+
+        /// <summary>Half the view's height at a distance along the camera's forward axis.</summary>
+        float HalfHeight(float depth) => orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * depth;
+
+        public Vector3 WorldToViewportPoint(Vector3 p)
+        {
+            Vector3 l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
+            float h = HalfHeight(l.z);
+            return new Vector3(l.x / (2f * h * aspect) + 0.5f, l.y / (2f * h) + 0.5f, l.z);
+        }
+
+        public Vector3 ViewportToWorldPoint(Vector3 v)
+        {
+            float h = HalfHeight(v.z);
+            return transform.position + transform.rotation * new Vector3((v.x - 0.5f) * 2f * h * aspect, (v.y - 0.5f) * 2f * h, v.z);
+        }
+    }
+
+    public class Shader : Object
+    {
+        public static Shader Find(string name) => new Shader { name = name };
+    }
+
+    public class Material : Object
+    {
+        public Color color = Color.white;
+        public Material() { }
+        public Material(Shader shader) { }
+    }
+
+    public class Sprite : Object { }
+
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        public Material material;
+        public int sortingOrder;
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite;
+        public Color color = Color.white;
+    }
+
+    public class LineRenderer : Renderer
+    {
+        Vector3[] points = new Vector3[0];
+        public Gradient colorGradient = new Gradient();
+        public float startWidth = 1f, endWidth = 1f;
+        public int positionCount { get => points.Length; set => System.Array.Resize(ref points, value); }
+        public void SetVertexCount(int count) => positionCount = count;
+        public void SetPosition(int index, Vector3 position) => points[index] = position;
+        public Vector3 GetPosition(int index) => points[index];
+    }
+
+    public class TrailRenderer : Renderer
+    {
+        public float time = 5f;
+        public Gradient colorGradient = new Gradient();
+        public AnimationCurve widthCurve = new AnimationCurve();
+    }
+
+    /// <summary>Keeps the triggers it was sent, in order.</summary>
+    public class Animator : Behaviour
+    {
+        public readonly List<string> triggers = new List<string>();
+        public void SetTrigger(string name) => triggers.Add(name);
+    }
+
+    public class Canvas : Behaviour { }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha = 1f;
+        public bool interactable = true;
+        public bool blocksRaycasts = true;
+    }
+
+    public static class QualitySettings
+    {
+        public static int qualityLevel;
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => qualityLevel = index;
+    }
+}
