@@ -16,6 +16,12 @@ using UnityEngine.UI;
 static class Program
 {
     const int Seed = 12345;
+    /// <summary>
+    /// A frame is 1/60 s of game time, played a little slower in real time: the game's wall-clock
+    /// timers (the spectrum's 0.1 s refresh draws from Random) then fall on the same frames each
+    /// time, with half a frame to spare either way (0.1 s is 5.5 frames), so a seed replays alike.
+    /// </summary>
+    const double RealFrameSeconds = 1.0 / 55;
     static readonly Stopwatch clock = Stopwatch.StartNew();
     static double nextFrame;
 
@@ -184,8 +190,8 @@ static class Program
     }
 
     /// <summary>
-    /// Runs frames at real-time pace: each waits for its turn on the wall clock; a late one (as
-    /// after a pause between commands) starts the count again from now.
+    /// Runs frames at a steady real-time pace, each one at least RealFrameSeconds after the one
+    /// before (a frame that comes late, as after a pause between commands, does not hurry the next).
     /// </summary>
     static void Frames(int count)
     {
@@ -196,11 +202,7 @@ static class Program
             {
                 Thread.Sleep(TimeSpan.FromSeconds(wait));
             }
-            else
-            {
-                nextFrame -= wait;
-            }
-            nextFrame += EngineHost.FrameSeconds;
+            nextFrame = clock.Elapsed.TotalSeconds + RealFrameSeconds;
             EngineHost.Frame();
         }
     }

@@ -55,11 +55,12 @@ namespace ObroVik
         }
 
         /// <summary>
-        /// A vector panel has no controller: its "Text" shows the id and its input fields, in
+        /// A vector panel has no controller: it is named by the id, its "Text" shows it and its input fields, in
         /// x, y, z order, become input, input2, input3 and set the param when an edit ends.
         /// </summary>
         private void BindVectorPanel(DebugParam param, GameObject panel)
         {
+            panel.name = param.id + "VectorPanel";
             panel.transform.Find("Text").GetComponent<Text>().text = param.id + ":";
             InputField[] inputs = panel.GetComponentsInChildren<InputField>(true);
             string[] parts = param.ToString().Split('_');

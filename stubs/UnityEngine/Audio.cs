@@ -25,7 +25,6 @@ namespace UnityEngine
             return new AudioClip { name = Path.GetFileNameWithoutExtension(file), length = byteRate > 0 ? (float)data / byteRate : 0f };
         }
 
-        public bool LoadAudioData() => true;
         public bool UnloadAudioData() => true;
     }
 
@@ -34,7 +33,6 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        public bool mute;
         [NonSerialized] bool playing;
         [NonSerialized] double end;
         [NonSerialized] readonly List<double> shots = new List<double>();

@@ -11,7 +11,6 @@ namespace UnityEngine
     public static class Application
     {
         public static RuntimePlatform platform => RuntimePlatform.WindowsEditor;
-        public static bool isEditor => true;
         public static int targetFrameRate = -1;
         /// <summary>Where PlayerPrefs are kept: a folder "save" under the current directory unless the host sets it.</summary>
         public static string persistentDataPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "save");
@@ -51,12 +50,11 @@ namespace UnityEngine
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276 }
+    public enum KeyCode { Escape = 27, DownArrow = 274, RightArrow = 275, LeftArrow = 276 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public TouchPhase phase;
     }
@@ -72,7 +70,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
         public static Touch[] touches => new Touch[0];
-        public static int touchCount => 0;
         public static Touch GetTouch(int index) => touches[index];
 
         public static void SetMouseButton(int button, bool isDown) => Set(Mouse + button, isDown);
@@ -85,7 +82,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => held.Contains(Mouse + button);
         public static bool GetMouseButtonDown(int button) => down.Contains(Mouse + button);
         public static bool GetMouseButtonUp(int button) => up.Contains(Mouse + button);
-        public static bool GetKey(KeyCode key) => held.Contains((int)key);
         public static bool GetKeyDown(KeyCode key) => down.Contains((int)key);
         public static bool GetKeyUp(KeyCode key) => up.Contains((int)key);
 
@@ -128,7 +124,6 @@ namespace UnityEngine.SceneManagement
     {
         static readonly Scene scene = new Scene { name = "Main" };
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static Scene GetActiveScene() => scene;
 
         internal static void Loaded()
         {

@@ -20,7 +20,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(MonoBehaviour mb, string name, double at)> invokes = new List<(MonoBehaviour, string, double)>();
         static readonly List<(Object obj, double at)> doomed = new List<(Object, double)>();
-        static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string), (MethodInfo, bool)> methods = new Dictionary<(Type, string), (MethodInfo, bool)>();
         internal static bool started;
 
         /// <summary>Awake to every component of active objects, then OnEnable to the enabled ones, then sceneLoaded.</summary>
@@ -37,7 +37,6 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.frameCount++;
-            Time.unscaledDeltaTime = FrameSeconds;
             Time.ut += FrameSeconds;
             Time.dt = FrameSeconds * Time.timeScale;
             Time.t += Time.dt;
@@ -54,14 +53,11 @@ namespace UnityEngine
             Each("Update");
             foreach (var inv in invokes.OrderBy(i => i.at).ToArray())
             {
-                if (inv.mb.destroyed) invokes.Remove(inv);
-                else if (Time.t >= inv.at && invokes.Remove(inv))
-                    if (!Send(inv.mb, inv.name, null, true))
-                        Debug.LogError("Trying to Invoke method: " + inv.mb.GetType().Name + "." + inv.name + " couldn't be called.");
+                if (Time.t >= inv.at && invokes.Remove(inv) && !Send(inv.mb, inv.name, null, true))
+                    Debug.LogError("Trying to Invoke method: " + inv.mb.GetType().Name + "." + inv.name + " couldn't be called.");
             }
-            RunCoroutines(false);
+            RunCoroutines();
             Each("LateUpdate");
-            RunCoroutines(true);
             foreach (var d in doomed.ToArray())
                 if (d.at <= Time.t) { doomed.Remove(d); DestroyNow(d.obj); }
             objects.RemoveAll(g => g.destroyed);
@@ -73,7 +69,7 @@ namespace UnityEngine
         public static void RegisterAsset(string path, Object asset)
         {
             Resources.registered[path] = asset;
-            if (asset is GameObject g) foreach (var x in g.GetComponentsInChildren<Transform>(true)) x.gameObject.inScene = false;
+            if (asset is GameObject g) g.asset = true;
         }
 
         /// <summary>Sends OnApplicationPause(paused) to every component that has it.</summary>
@@ -95,24 +91,26 @@ namespace UnityEngine
                 if (!mb.started && mb.awoken && mb.on && Live(mb)) { mb.started = true; Send(mb, "Start"); }
         }
 
-        internal static MethodInfo Method(Type type, string name)
+        /// <summary>The most derived method of that name with at most one parameter, public or private; cached per type.</summary>
+        internal static (MethodInfo m, bool arg) Method(Type type, string name)
         {
-            if (!methods.TryGetValue((type, name), out var m))
+            if (!methods.TryGetValue((type, name), out var found))
             {
+                MethodInfo m = null;
                 for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                     m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                         .FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition);
-                methods[(type, name)] = m;
+                methods[(type, name)] = found = (m, m != null && m.GetParameters().Length == 1);
             }
-            return m;
+            return found;
         }
 
-        /// <summary>Calls a message by name, public or private; an exception is printed and the frame goes on.</summary>
+        /// <summary>Calls a message by name; an exception is printed and the frame goes on.</summary>
         internal static bool Send(MonoBehaviour mb, string name, object arg = null, bool noArgs = false)
         {
-            var m = Method(mb.GetType(), name);
-            if (m == null || noArgs && m.GetParameters().Length > 0) return false;
-            try { m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : new[] { arg }, null); }
+            var (m, takesArg) = Method(mb.GetType(), name);
+            if (m == null || noArgs && takesArg) return false;
+            try { m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, takesArg ? new[] { arg } : null, null); }
             catch (Exception e) { Debug.LogException(e); }
             return true;
         }
@@ -174,7 +172,7 @@ namespace UnityEngine
                     else if (!nowActive && !g.activeInHierarchy)
                     {
                         Disable(mb);
-                        StopCoroutines(mb, null);
+                        StopCoroutines(mb);
                     }
                 }
         }
@@ -216,31 +214,29 @@ namespace UnityEngine
             if (!(c is MonoBehaviour mb)) return;
             Disable(mb);
             if (mb.awoken) Send(mb, "OnDestroy");
-            StopCoroutines(mb, null);
+            StopCoroutines(mb);
             invokes.RemoveAll(i => i.mb == mb);
         }
 
         internal static void AddInvoke(MonoBehaviour mb, string name, float delay) => invokes.Add((mb, name, Time.t + delay));
-        internal static void CancelInvoke(MonoBehaviour mb, string name) => invokes.RemoveAll(i => i.mb == mb && (name == null || i.name == name));
-        internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Any(i => i.mb == mb && (name == null || i.name == name));
 
-        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string method)
+        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
         {
             if (!mb.go.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = mb, root = routine, method = method };
+            var c = new Coroutine { owner = mb };
             c.stack.Push(routine);
             coroutines.Add(c);
             Step(c);
             return c;
         }
 
-        internal static void StopCoroutines(MonoBehaviour mb, Func<Coroutine, bool> which)
+        internal static void StopCoroutines(MonoBehaviour mb)
         {
-            foreach (var c in coroutines) if (c.owner == mb && (which == null || which(c))) c.done = true;
+            foreach (var c in coroutines) if (c.owner == mb) c.done = true;
         }
 
         /// <summary>Runs a coroutine to its next yield; a yielded IEnumerator runs nested, and the outer one waits for it.</summary>
@@ -267,18 +263,17 @@ namespace UnityEngine
             }
         }
 
-        static void RunCoroutines(bool endOfFrame)
+        /// <summary>Resumes those whose wait is over: null or a number for the next frame, WaitForSeconds, another Coroutine.</summary>
+        static void RunCoroutines()
         {
             foreach (var c in coroutines.ToArray())
             {
                 if (c.done) continue;
                 if (c.owner.destroyed || !c.owner.go.activeInHierarchy) { c.done = true; continue; }
-                if (c.wait is WaitForEndOfFrame != endOfFrame) continue;
                 bool ready = c.wait switch
                 {
                     WaitForSeconds _ => Time.frameCount > c.frame && Time.t >= c.until,
                     Coroutine other => other.done,
-                    WaitForEndOfFrame _ => true,
                     _ => Time.frameCount > c.frame,
                 };
                 if (ready) Step(c);
@@ -294,14 +289,10 @@ namespace UnityEngine
         internal static bool inFixed;
         /// <summary>Scaled game time; inside FixedUpdate, the fixed step's time.</summary>
         public static float time => (float)(inFixed ? ft : t);
-        public static double timeAsDouble => inFixed ? ft : t;
         public static float deltaTime => inFixed ? fixedDeltaTime : dt;
-        public static float fixedTime => (float)ft;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static float unscaledTime => (float)ut;
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float realtimeSinceStartup => (float)ut;
         public static int frameCount { get; internal set; }
     }
 
@@ -313,43 +304,9 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    /// <summary>Runs as a nested enumerator each frame until keepWaiting is false.</summary>
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
-        internal string method;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal int frame;
@@ -361,23 +318,18 @@ namespace UnityEngine
     {
         internal bool awoken, started, enableSent;
 
-        public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine, null);
+        /// <summary>Runs to the first yield at once; stops when the object is deactivated or destroyed.</summary>
+        public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName, object value = null)
         {
-            var m = EngineHost.Method(GetType(), methodName);
-            var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            return EngineHost.StartCoroutine(this, routine, methodName);
+            var (m, takesArg) = EngineHost.Method(GetType(), methodName);
+            var routine = (IEnumerator)m.Invoke(this, takesArg ? new[] { value } : null);
+            return EngineHost.StartCoroutine(this, routine);
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) => EngineHost.StopCoroutines(this, c => c.root == routine);
-        public void StopCoroutine(string methodName) => EngineHost.StopCoroutines(this, c => c.method == methodName);
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this, null);
+        public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
 
         /// <summary>Calls the method by name after time seconds of game time.</summary>
         public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time);
-        public void CancelInvoke() => EngineHost.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => EngineHost.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => EngineHost.IsInvoking(this, methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 }

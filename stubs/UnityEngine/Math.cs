@@ -8,8 +8,6 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Epsilon = float.Epsilon;
-        public const float Infinity = float.PositiveInfinity;
         public static float Abs(float f) => Math.Abs(f);
         public static int Abs(int i) => Math.Abs(i);
         public static float Min(float a, float b) => a < b ? a : b;
@@ -19,37 +17,17 @@ namespace UnityEngine
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
-        public static float MoveTowards(float cur, float target, float maxDelta) =>
-            Abs(target - cur) <= maxDelta ? target : cur + Sign(target - cur) * maxDelta;
-        public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Tan(float f) => (float)Math.Tan(f);
         public static float Asin(float f) => (float)Math.Asin(f);
-        public static float Acos(float f) => (float)Math.Acos(f);
         public static float Atan(float f) => (float)Math.Atan(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
-        public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static float Exp(float p) => (float)Math.Exp(p);
         public static float Log(float f) => (float)Math.Log(f);
-        public static float Log(float f, float b) => (float)Math.Log(f, b);
-        public static float Log10(float f) => (float)Math.Log10(f);
-        public static float Floor(float f) => (float)Math.Floor(f);
-        public static float Ceil(float f) => (float)Math.Ceiling(f);
-        public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-        public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
-        public static bool Approximately(float a, float b) =>
-            Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-        public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
-        public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2f * t * t * t + 3f * t * t; return to * t + from * (1f - t); }
-        public static float DeltaAngle(float cur, float target) { float d = Repeat(target - cur, 360f); return d > 180f ? d - 360f : d; }
+        public static float Repeat(float t, float length) => Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
     }
 
     [Serializable]
@@ -59,23 +37,12 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 one => new Vector2(1, 1);
-        public static Vector2 up => new Vector2(0, 1);
-        public static Vector2 down => new Vector2(0, -1);
-        public static Vector2 left => new Vector2(-1, 0);
-        public static Vector2 right => new Vector2(1, 0);
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => Mathf.Sqrt(sqrMagnitude);
         public Vector2 normalized { get { float m = magnitude; return m > 1E-05f ? this / m : zero; } }
-        public void Normalize() => this = normalized;
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-        public static Vector2 MoveTowards(Vector2 cur, Vector2 target, float maxDelta)
-        {
-            Vector2 d = target - cur; float m = d.magnitude;
-            return m <= maxDelta || m == 0f ? target : cur + d / m * maxDelta;
-        }
-        public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
@@ -101,38 +68,15 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
-        public static Vector3 down => new Vector3(0, -1, 0);
-        public static Vector3 left => new Vector3(-1, 0, 0);
         public static Vector3 right => new Vector3(1, 0, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
-        public static Vector3 back => new Vector3(0, 0, -1);
-        public float this[int i]
-        {
-            get => i == 0 ? x : i == 1 ? y : z;
-            set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; }
-        }
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => Mathf.Sqrt(sqrMagnitude);
         public Vector3 normalized { get { float m = magnitude; return m > 1E-05f ? this / m : zero; } }
-        public void Normalize() => this = normalized;
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) =>
             new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
-        public static Vector3 MoveTowards(Vector3 cur, Vector3 target, float maxDelta)
-        {
-            Vector3 d = target - cur; float m = d.magnitude;
-            return m <= maxDelta || m == 0f ? target : cur + d / m * maxDelta;
-        }
-        public static float Angle(Vector3 a, Vector3 b)
-        {
-            float d = Mathf.Sqrt(a.sqrMagnitude * b.sqrMagnitude);
-            return d < 1E-15f ? 0f : Mathf.Acos(Mathf.Clamp(Dot(a, b) / d, -1f, 1f)) * Mathf.Rad2Deg;
-        }
-        public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
@@ -171,15 +115,14 @@ namespace UnityEngine
             get
             {
                 float sx = 2f * (w * x - y * z), ex, ey, ez;
-                if (Math.Abs(sx) > 0.99999f)
+                ex = Mathf.Asin(Mathf.Clamp(sx, -1f, 1f)) * Mathf.Rad2Deg;
+                if (Math.Abs(sx) > 0.9999995f)
                 {
-                    ex = Math.Sign(sx) * 90f;
-                    ey = 2f * Mathf.Atan2(y, w) * Mathf.Rad2Deg;
+                    ey = Mathf.Atan2(2f * (w * y - x * z), 1f - 2f * (y * y + z * z)) * Mathf.Rad2Deg;
                     ez = 0f;
                 }
                 else
                 {
-                    ex = Mathf.Asin(sx) * Mathf.Rad2Deg;
                     ey = Mathf.Atan2(2f * (w * y + x * z), 1f - 2f * (x * x + y * y)) * Mathf.Rad2Deg;
                     ez = Mathf.Atan2(2f * (w * z + x * y), 1f - 2f * (x * x + z * z)) * Mathf.Rad2Deg;
                 }
@@ -194,8 +137,6 @@ namespace UnityEngine
             return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        public static float Angle(Quaternion a, Quaternion b) =>
-            Mathf.Acos(Mathf.Min(Math.Abs(Dot(a, b)), 1f)) * 2f * Mathf.Rad2Deg;
         public Quaternion normalized
         {
             get { float n = Mathf.Sqrt(Dot(this, this)); return n < 1E-6f ? identity : new Quaternion(x / n, y / n, z / n, w / n); }
@@ -213,22 +154,6 @@ namespace UnityEngine
             }
             Vector3 c = Vector3.Cross(from, to);
             return new Quaternion(c.x, c.y, c.z, 1f + d).normalized;
-        }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            return new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).normalized;
-        }
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            float d = Dot(a, b);
-            if (d < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); d = -d; }
-            if (d > 0.9995f) return LerpUnclamped(a, b, t);
-            float th = (float)Math.Acos(d), s = Mathf.Sin(th), wa = Mathf.Sin((1 - t) * th) / s, wb = Mathf.Sin(t * th) / s;
-            return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
@@ -258,25 +183,12 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public Color(float r, float g, float b) : this(r, g, b, 1f) { }
         public static Color white => new Color(1, 1, 1, 1);
-        public static Color black => new Color(0, 0, 0, 1);
         public static Color red => new Color(1, 0, 0, 1);
         public static Color green => new Color(0, 1, 0, 1);
         public static Color blue => new Color(0, 0, 1, 1);
         public static Color yellow => new Color(1, 0.921568632f, 0.0156862754f, 1);
         public static Color cyan => new Color(0, 1, 1, 1);
         public static Color magenta => new Color(1, 0, 1, 1);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
-        public static Color grey => gray;
-        public static Color clear => new Color(0, 0, 0, 0);
-        public static Color Lerp(Color x, Color y, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-        }
-        public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
-        public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
-        public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-        public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
         public static bool operator ==(Color x, Color y) =>
             (x.r - y.r) * (x.r - y.r) + (x.g - y.g) * (x.g - y.g) + (x.b - y.b) * (x.b - y.b) + (x.a - y.a) * (x.a - y.a) < 9.99999944E-11f;
         public static bool operator !=(Color x, Color y) => !(x == y);
@@ -293,12 +205,6 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Vector2 position => new Vector2(x, y);
         public Vector2 size => new Vector2(width, height);
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-        public float xMin => x;
-        public float yMin => y;
-        public float xMax => x + width;
-        public float yMax => y + height;
-        public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
     }
 
     public static class Random
@@ -310,13 +216,7 @@ namespace UnityEngine
         /// <summary>Both ends inclusive.</summary>
         public static float Range(float min, float max) => min + (max - min) * value;
         public static float value => (float)(rng.Next(0, 0x1000001) / (double)0x1000000);
-        public static Vector2 insideUnitCircle
-        {
-            get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); }
-        }
     }
-
-    public enum GradientMode { Blend, Fixed }
 
     [Serializable]
     public struct GradientColorKey
@@ -339,7 +239,6 @@ namespace UnityEngine
     {
         GradientColorKey[] ck = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
         GradientAlphaKey[] ak = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
-        public GradientMode mode;
         /// <summary>Getters and setters copy the arrays, as Unity does.</summary>
         public GradientColorKey[] colorKeys { get => (GradientColorKey[])ck.Clone(); set => ck = Sorted(value, k => k.time); }
         public GradientAlphaKey[] alphaKeys { get => (GradientAlphaKey[])ak.Clone(); set => ak = Sorted(value, k => k.time); }
@@ -352,7 +251,7 @@ namespace UnityEngine
             return c;
         }
 
-        float Eval<T>(T[] keys, Func<T, float> time, Func<T, float> val, float t)
+        static float Eval<T>(T[] keys, Func<T, float> time, Func<T, float> val, float t)
         {
             if (keys.Length == 0) return 1f;
             if (t <= time(keys[0])) return val(keys[0]);
@@ -360,7 +259,6 @@ namespace UnityEngine
             {
                 if (t <= time(keys[i]))
                 {
-                    if (mode == GradientMode.Fixed) return val(keys[i]);
                     float t0 = time(keys[i - 1]), t1 = time(keys[i]);
                     return Mathf.LerpUnclamped(val(keys[i - 1]), val(keys[i]), t1 > t0 ? (t - t0) / (t1 - t0) : 1f);
                 }
@@ -377,7 +275,6 @@ namespace UnityEngine
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
@@ -388,26 +285,18 @@ namespace UnityEngine
     public class AnimationCurve
     {
         Keyframe[] k;
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
-        public Keyframe[] keys
+        public AnimationCurve() : this(new Keyframe[0]) { }
+        public AnimationCurve(params Keyframe[] keys)
         {
-            get => (Keyframe[])k.Clone();
-            set { k = (Keyframe[])value.Clone(); Array.Sort(k, (p, q) => p.time.CompareTo(q.time)); }
+            k = (Keyframe[])keys.Clone();
+            Array.Sort(k, (p, q) => p.time.CompareTo(q.time));
         }
-        public int length => k.Length;
-        public Keyframe this[int i] => k[i];
-        public int AddKey(float time, float value) { keys = Append(new Keyframe(time, value)); return Array.FindIndex(k, x => x.time == time); }
-        Keyframe[] Append(Keyframe f) { var a = new Keyframe[k.Length + 1]; k.CopyTo(a, 0); a[k.Length] = f; return a; }
 
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1)
         {
             float s = t1 != t0 ? (v1 - v0) / (t1 - t0) : 0f;
             return new AnimationCurve(new Keyframe(t0, v0, 0, s), new Keyframe(t1, v1, s, 0));
         }
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) =>
-            new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-        public static AnimationCurve Constant(float t0, float t1, float v) =>
-            new AnimationCurve(new Keyframe(t0, v), new Keyframe(t1, v));
 
         /// <summary>Clamped outside the keys; cubic Hermite between them (a step where a tangent is infinite).</summary>
         public float Evaluate(float t)

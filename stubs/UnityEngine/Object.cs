@@ -14,7 +14,6 @@ namespace UnityEngine
         [NonSerialized] string objName = "";
 
         public virtual string name { get => objName; set => objName = value; }
-        public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object o) => base.Equals(o);
         public override int GetHashCode() => base.GetHashCode();
@@ -30,14 +29,12 @@ namespace UnityEngine
 
         /// <summary>Destroyed at the end of the frame (or after t seconds of game time).</summary>
         public static void Destroy(Object obj, float t = 0f) => EngineHost.ScheduleDestroy(obj, t);
-        public static void DestroyImmediate(Object obj) => EngineHost.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object =>
             (T)FindObjectsOfType(typeof(T), includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object =>
             FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static Object[] FindObjectsOfType(Type type, bool includeInactive = false) =>
             EngineHost.objects.Where(g => g.inScene && !g.destroyed && (includeInactive || g.activeInHierarchy))
                 .SelectMany(g => g.comps.Cast<Object>().Prepend(g)).Where(type.IsInstanceOfType).ToArray();
@@ -80,7 +77,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
         {
-            var go = new GameObject(src.name) { tag = src.tag, layer = src.layer, active = src.active };
+            var go = new GameObject(src.name) { tag = src.tag, active = src.active };
             map[src] = go;
             foreach (var c in src.comps)
             {
@@ -140,7 +137,7 @@ namespace UnityEngine
         /// </summary>
         internal static void Init(object o, int depth = 0)
         {
-            if (Engine(o.GetType()) || depth > 7) return;
+            if (depth > 7 || o is IEnumerable || Engine(o.GetType())) return;
             foreach (var f in Fields(o.GetType(), true))
             {
                 Type t = f.FieldType;
@@ -201,21 +198,19 @@ namespace UnityEngine
     {
         internal readonly List<Component> comps = new List<Component>();
         internal bool active = true;
-        internal bool inScene = true;
+        internal bool asset;
+        /// <summary>False for a registered prefab and everything under it.</summary>
+        internal bool inScene => !asset && (transform.par == null || transform.par.gameObject.inScene);
         public string tag = "Untagged";
-        public int layer;
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             Attach(new Transform());
             EngineHost.objects.Add(this);
-            foreach (var t in components) AddComponent(t);
         }
 
         public Transform transform => (Transform)comps[0];
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.par == null || transform.par.gameObject.activeInHierarchy);
         public bool CompareTag(string tag) => this.tag == tag;
@@ -276,7 +271,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t != null; t = t.par)
-                if (t.gameObject.GetComponent<T>() is T c && c != null) return c;
+                if (t.gameObject.GetComponent<T>() is T c) return c;
             return default;
         }
 
@@ -305,7 +300,6 @@ namespace UnityEngine
         public string tag { get => go.tag; set => go.tag = value; }
         public bool CompareTag(string tag) => go.CompareTag(tag);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
@@ -321,7 +315,6 @@ namespace UnityEngine
             get => on;
             set { if (on != value) { on = value; if (this is MonoBehaviour mb) EngineHost.EnabledChanged(mb); } }
         }
-        public bool isActiveAndEnabled => on && go.activeInHierarchy;
     }
 
     public class ScriptableObject : Object

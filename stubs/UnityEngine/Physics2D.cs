@@ -5,9 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
-    public enum ForceMode2D { Force, Impulse }
-
     public static class Physics2D
     {
         public static Vector2 gravity = new Vector2(0, -9.81f);
@@ -15,7 +12,7 @@ namespace UnityEngine
         internal static readonly List<Collider2D> colliders = new List<Collider2D>();
         static Dictionary<(Collider2D, Collider2D), Contact> touching = new Dictionary<(Collider2D, Collider2D), Contact>();
 
-        struct Contact { public bool trigger; public Vector2[] points; public Vector2 normal; }
+        struct Contact { public bool trigger; public Vector2[] points; }
 
         /// <summary>
         /// One fixed step: bodies move, then pairs that start, keep or stop overlapping get
@@ -27,21 +24,12 @@ namespace UnityEngine
             colliders.RemoveAll(c => c.destroyed);
             foreach (var rb in bodies.ToArray())
             {
-                if (!EngineHost.Live(rb) || !rb.simulated || rb.bodyType == RigidbodyType2D.Static) continue;
-                if (rb.bodyType == RigidbodyType2D.Dynamic)
-                {
-                    rb.velocity += (gravity * rb.gravityScale + rb.force / rb.mass) * dt;
-                    rb.velocity *= 1f / (1f + dt * rb.drag);
-                }
-                rb.force = Vector2.zero;
-                Vector3 p = rb.transform.position;
-                Vector2 to = rb.moveTo ?? (Vector2)p + rb.velocity * dt;
-                rb.moveTo = null;
-                if (to.x != p.x || to.y != p.y) rb.transform.position = new Vector3(to.x, to.y, p.z);
-                if (rb.angularVelocity != 0f) rb.rotation += rb.angularVelocity * dt;
+                if (!EngineHost.Live(rb)) continue;
+                if (!rb.isKinematic) rb.velocity += gravity * (rb.gravityScale * dt);
+                if (rb.velocity != Vector2.zero) rb.position += rb.velocity * dt;
             }
 
-            var live = colliders.Where(c => c.enabled && EngineHost.Live(c) && (c.attachedRigidbody == null || c.attachedRigidbody.simulated)).ToArray();
+            var live = colliders.Where(c => c.enabled && EngineHost.Live(c)).ToArray();
             var now = new Dictionary<(Collider2D, Collider2D), Contact>();
             for (int i = 0; i < live.Length; i++)
                 for (int j = i + 1; j < live.Length; j++)
@@ -49,8 +37,8 @@ namespace UnityEngine
                     Collider2D a = live[i], b = live[j];
                     Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
                     if (ra == null && rb == null || ra == rb) continue;
-                    if (Overlap(a, b, out var pts, out var n))
-                        now[(a, b)] = new Contact { trigger = a.isTrigger || b.isTrigger, points = pts, normal = n };
+                    if (Overlap(a, b, out var pts))
+                        now[(a, b)] = new Contact { trigger = a.isTrigger || b.isTrigger, points = pts };
                 }
             var old = touching;
             touching = now;
@@ -62,15 +50,15 @@ namespace UnityEngine
 
         static void Deliver(Collider2D a, Collider2D b, Contact c, string phase)
         {
-            Send(a, b, c.trigger, phase, c.points, c.normal);
-            Send(b, a, c.trigger, phase, c.points, -c.normal);
+            Send(a, b, c.trigger, phase, c.points);
+            Send(b, a, c.trigger, phase, c.points);
         }
 
         /// <summary>To the collider's object and to its rigidbody's object when that is another one.</summary>
-        static void Send(Collider2D self, Collider2D other, bool trigger, string phase, Vector2[] pts, Vector2 normal)
+        static void Send(Collider2D self, Collider2D other, bool trigger, string phase, Vector2[] pts)
         {
             string msg = (trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
-            object arg = trigger ? (object)other : new Collision2D(self, other, pts, normal);
+            object arg = trigger ? (object)other : new Collision2D(other, pts);
             var targets = new List<GameObject> { self.gameObject };
             var body = self.attachedRigidbody;
             if (body != null && body.gameObject != self.gameObject) targets.Add(body.gameObject);
@@ -99,18 +87,17 @@ namespace UnityEngine
 
         const float Skin = 0.001f;
 
-        /// <summary>Overlap test; the contact points lie where they touch, the normal points from b to a.</summary>
-        static bool Overlap(Collider2D a, Collider2D b, out Vector2[] pts, out Vector2 normal)
+        /// <summary>Overlap test (separating axes for boxes); the contact points lie where they touch.</summary>
+        static bool Overlap(Collider2D a, Collider2D b, out Vector2[] pts)
         {
-            pts = null; normal = Vector2.up;
+            pts = null;
             if (a is CircleCollider2D ca && b is CircleCollider2D cb)
             {
                 Circle(ca, out var p, out var r);
                 Circle(cb, out var q, out var s);
                 Vector2 d = p - q;
                 if (d.magnitude > r + s + Skin) return false;
-                normal = d.magnitude > 0 ? d.normalized : Vector2.up;
-                pts = new[] { q + normal * s };
+                pts = new[] { q + d.normalized * s };
                 return true;
             }
             if (a is CircleCollider2D || b is CircleCollider2D)
@@ -121,16 +108,12 @@ namespace UnityEngine
                 Circle(circle, out var c, out var r);
                 var poly = Corners(box);
                 Vector2 q = Closest(poly, c);
-                bool inside = Inside(poly, c);
-                if (!inside && (c - q).magnitude > r + Skin) return false;
-                Vector2 n = (c - q).magnitude > 0 ? (c - q).normalized : Vector2.up;
-                normal = (inside ? -n : n) * (flip ? -1 : 1);
+                if (!Inside(poly, c) && (c - q).magnitude > r + Skin) return false;
                 pts = new[] { q };
                 return true;
             }
             if (!(a is BoxCollider2D ba) || !(b is BoxCollider2D bb)) return false;
             Vector2[] A = Corners(ba), B = Corners(bb);
-            float best = float.MaxValue;
             foreach (var poly in new[] { A, B })
                 for (int i = 0; i < 4; i++)
                 {
@@ -139,9 +122,7 @@ namespace UnityEngine
                     axis = axis.normalized;
                     Project(A, axis, out var amin, out var amax);
                     Project(B, axis, out var bmin, out var bmax);
-                    float o = Mathf.Min(amax, bmax) - Mathf.Max(amin, bmin);
-                    if (o < -Skin) return false;
-                    if (o < best) { best = o; normal = (amin + amax) >= (bmin + bmax) ? axis : -axis; }
+                    if (Mathf.Min(amax, bmax) - Mathf.Max(amin, bmin) < -Skin) return false;
                 }
             var list = A.Where(p => Inside(B, p)).Concat(B.Where(p => Inside(A, p))).ToList();
             for (int i = 0; i < 4; i++)
@@ -199,39 +180,18 @@ namespace UnityEngine
     public class Rigidbody2D : Component
     {
         [NonSerialized] public Vector2 velocity;
-        [NonSerialized] public float angularVelocity;
         public float mass = 1f;
         public float gravityScale = 1f;
-        public float drag;
-        public bool simulated = true;
-        public RigidbodyType2D bodyType;
-        internal Vector2 force;
-        internal Vector2? moveTo;
+        /// <summary>Moved by its velocity only, not by gravity.</summary>
+        public bool isKinematic;
 
         public Rigidbody2D() { Physics2D.bodies.Add(this); }
 
-        public bool isKinematic
-        {
-            get => bodyType == RigidbodyType2D.Kinematic;
-            set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic;
-        }
         /// <summary>The transform's world position: setting it moves the object at once.</summary>
         public Vector2 position
         {
             get => transform.position;
             set => transform.position = new Vector3(value.x, value.y, transform.position.z);
-        }
-        public float rotation
-        {
-            get => transform.eulerAngles.z;
-            set => transform.rotation = Quaternion.Euler(0, 0, value);
-        }
-        /// <summary>Moves there at the next fixed step.</summary>
-        public void MovePosition(Vector2 position) => moveTo = position;
-        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (mode == ForceMode2D.Impulse) velocity += force / mass;
-            else this.force += force;
         }
     }
 
@@ -259,29 +219,19 @@ namespace UnityEngine
     public struct ContactPoint2D
     {
         public Vector2 point { get; internal set; }
-        /// <summary>Points from the other collider towards this one.</summary>
-        public Vector2 normal { get; internal set; }
-        public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
     }
 
-    /// <summary>Seen from the receiving side: collider is the other one, otherCollider this one.</summary>
+    /// <summary>Seen from the receiving side: collider and gameObject are the other one's.</summary>
     public class Collision2D
     {
         public Collider2D collider { get; }
-        public Collider2D otherCollider { get; }
-        public Rigidbody2D rigidbody => collider.attachedRigidbody;
-        public Rigidbody2D otherRigidbody => otherCollider.attachedRigidbody;
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
         public ContactPoint2D[] contacts { get; }
-        public int contactCount => contacts.Length;
 
-        internal Collision2D(Collider2D self, Collider2D other, Vector2[] points, Vector2 normal)
+        internal Collision2D(Collider2D other, Vector2[] points)
         {
             collider = other;
-            otherCollider = self;
-            contacts = points.Select(p => new ContactPoint2D { point = p, normal = normal, collider = other, otherCollider = self }).ToArray();
+            contacts = points.Select(p => new ContactPoint2D { point = p }).ToArray();
         }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 
         /// <summary>The first active camera tagged MainCamera, else the first active camera.</summary>
         public static Camera main
@@ -46,23 +45,18 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Color color = Color.white;
         public Material() { }
         public Material(Shader shader) { }
     }
-
-    public class Sprite : Object { }
 
     public class Renderer : Component
     {
         public bool enabled = true;
         public Material material;
-        public int sortingOrder;
     }
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite;
         public Color color = Color.white;
     }
 
@@ -70,11 +64,9 @@ namespace UnityEngine
     {
         Vector3[] points = new Vector3[0];
         public Gradient colorGradient = new Gradient();
-        public float startWidth = 1f, endWidth = 1f;
-        public int positionCount { get => points.Length; set => System.Array.Resize(ref points, value); }
-        public void SetVertexCount(int count) => positionCount = count;
+        public float endWidth = 1f;
+        public void SetVertexCount(int count) => System.Array.Resize(ref points, count);
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
     }
 
     public class TrailRenderer : Renderer
@@ -96,8 +88,6 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 
     public static class QualitySettings

@@ -31,11 +31,8 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => par == null ? ls : Vector3.Scale(par.lossyScale, ls);
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Transform parent { get => par; set => SetParent(value, true); }
-        public Transform root => par == null ? this : par.root;
         public int childCount => kids.Count;
         public Transform GetChild(int index) => kids[index];
         public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
@@ -94,8 +91,5 @@ namespace UnityEngine
     {
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition;
-        public Vector2 sizeDelta = new Vector2(100, 100);
-        public Vector2 pivot = new Vector2(0.5f, 0.5f);
     }
 }

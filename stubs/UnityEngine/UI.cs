@@ -18,8 +18,6 @@ namespace UnityEngine.Events
     {
         List<Delegate> listeners = new List<Delegate>();
         protected void Add(Delegate d) => listeners.Add(d);
-        protected void Remove(Delegate d) => listeners.Remove(d);
-        public void RemoveAllListeners() => listeners.Clear();
         protected void Raise(params object[] args)
         {
             foreach (var d in listeners.ToArray())
@@ -32,7 +30,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() => Raise();
     }
 
@@ -40,7 +37,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) => Raise(arg0);
     }
 }
@@ -64,7 +60,6 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public Sprite sprite;
         public float fillAmount = 1f;
     }
 
@@ -93,7 +88,6 @@ namespace UnityEngine.UI
             get => m_IsOn;
             set { if (m_IsOn != value) { m_IsOn = value; onValueChanged.Invoke(value); } }
         }
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
     }
 
     public class InputField : Selectable
@@ -110,8 +104,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
         }
     }
 }
