@@ -10,8 +10,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The host: builds the scene, then plays the commands typed on standard input, one a line, running
-/// 60 frames a second of real time while a command lets time pass. Everything the game prints goes
-/// to standard output, after an echo of the command that caused it.
+/// frames of 1/60 s in step with real time while a command lets time pass. Everything the game
+/// prints goes to standard output, after an echo of the command that caused it.
 /// </summary>
 static class Program
 {
@@ -29,7 +29,6 @@ static class Program
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         string save = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("GAME_SAVE_DIR") ?? "save";
-        Directory.CreateDirectory(save);
         Application.persistentDataPath = Path.GetFullPath(save);
         UnityEngine.Random.InitState(Seed);
 
@@ -39,7 +38,7 @@ static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            string[] words = line.Split(" ", 3, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             if (words.Length == 0)
             {
                 continue;

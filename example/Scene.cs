@@ -22,6 +22,13 @@ static class Scene
     public static TTStatisticsManager stats;
     public static Transform[] canvases;
 
+    /// <summary>
+    /// The HUD manager, and the world objects the game HUD wires too.
+    /// </summary>
+    static TTHudManager h;
+    static Tutorial tutorial;
+    static ComboModeManager combo;
+
     public static void Build()
     {
         Physics2D.gravity = new Vector2(0, -BallMass * GravityPerMass);
@@ -29,12 +36,20 @@ static class Scene
         // The HUD manager's object comes first, so it wakes first and loads the data (as a script
         // execution order would have it); its fields are set once the scene below exists.
         GameObject gameManager = Obj("GameManager");
-        TTHudManager h = gameManager.AddComponent<TTHudManager>();
+        h = gameManager.AddComponent<TTHudManager>();
         h.inputListener = gameManager.AddComponent<InputListener>();
         h.networkCheck = gameManager.AddComponent<NetworkCheck>();
-        PerformanceLevelController performance = gameManager.AddComponent<PerformanceLevelController>();
-        h.performanceLevelController = performance;
+        h.performanceLevelController = gameManager.AddComponent<PerformanceLevelController>();
 
+        Services();
+        World();
+        GameObject menuCanvas = MenuCanvas();
+        GameObject gameCanvas = GameCanvas();
+        canvases = new[] { menuCanvas.transform, gameCanvas.transform };
+    }
+
+    static void Services()
+    {
         GameObject services = Obj("GameServices");
         services.AddComponent<TTGameFlow>();
         TTAudioManager audio = services.AddComponent<TTAudioManager>();
@@ -53,7 +68,13 @@ static class Scene
         audio.breaks = new List<AudioClip> { Music("brake1"), Music("brake2") };
         audio.comboStartSfx = Music("combo_start");
         audio.soundsData = TTResourceLoader.GetData<ScriptableSounds>("SoundsData");
+    }
 
+    /// <summary>
+    /// The camera, platform, ball, trajectory and scenery, and combo mode's effects on them.
+    /// </summary>
+    static void World()
+    {
         // Camera
         GameObject camGO = Obj("Main Camera");
         camGO.tag = "MainCamera";
@@ -101,8 +122,6 @@ static class Scene
         pc.platformSides = sides;
         pc.platformColors = colors;
         pc.speedCurve = AnimationCurve.Linear(0, 0, 1, 1);
-        pc.horizontalStateText = Txt("HorizontalState", platform);
-        pc.verticalStateText = Txt("VerticalState", platform);
 
         PlatformShadow shadow = Add<PlatformShadow>("PlatformShadow", null, PlatformX, PlatformY - 0.6f);
         shadow.platformTransform = platform.transform;
@@ -188,6 +207,7 @@ static class Scene
         Obj("BgTile1", background.gameObject).transform.localScale = new Vector3(20, 20, 1);
         Obj("BgTile2", background.gameObject, 20).transform.localScale = new Vector3(20, 20, 1);
 
+        PerformanceLevelController performance = h.performanceLevelController;
         performance.spectrum = spectrum;
         performance.floor = floor;
         performance.trajectory = traj;
@@ -200,20 +220,42 @@ static class Scene
         runLights.target = Obj("RunLightsImage", runLights.gameObject);
         HideInRun menuLights = Add<HideInRun>("MenuLights");
         menuLights.target = Obj("MenuLightsImage", menuLights.gameObject);
-        Animator menuParticlesAnimator = Add<Animator>("MenuParticles");
+        h.menuParticlesAnimator = Add<Animator>("MenuParticles");
 
-        // Tutorial
-        Tutorial tutorial = Add<Tutorial>("Tutorial");
-        pc.tutorial = traj.tutorial = tutorial;
+        // The tutorial, and the references between platform, ball, trajectory and camera
+        tutorial = Add<Tutorial>("Tutorial");
+        pc.tutorial = traj.tutorial = bc.tutorial = tutorial;
+        camera.platformTransform = platform.transform;
+        camera.ball = pc.ball = bc;
+        bc.ballTrail = trail;
+        bc.ballVisualEffects = ballFx;
+        bc.ballTrajectory = traj;
 
-        // ---- UI ----
+        // Combo mode's effects in the world (its panel is in the game HUD)
+        combo = Add<ComboModeManager>("ComboMode");
+        combo.scoreLineManager = scoreLines;
+        combo.floorManager = floor;
+        combo.spectrumManager = spectrum;
+        combo.rippleEffects = Obj("Ripples", combo.gameObject);
+        combo.bloomEffect = bloom;
+        combo.bloomEffectBrightValue = 0.5f;
+        pc.comboModeManager = colors.comboModeManager = combo;
+    }
+
+    /// <summary>
+    /// The menu and the screens over it: settings, game over, how to play, notices.
+    /// </summary>
+    static GameObject MenuCanvas()
+    {
         GameObject menuCanvas = Obj("MenuCanvas");
         menuCanvas.AddComponent<Canvas>();
         GameObject mainScreen = Ui("MainScreen", menuCanvas);
+        h.mainScreen = mainScreen.GetComponent<RectTransform>();
         GameObject menuHud = Obj("MenuHud", mainScreen);
+        h.menuHud = menuHud;
         GameObject play = Btn("PlayButton", menuHud, h.PlayButtonClicked);
         play.AddComponent<BreathInMenu>().breathOut = new Vector3(1.1f, 1.1f, 1);
-        GameObject settingsButton = Btn("SettingsButton", menuHud, h.OpenSettingsButtonClicked);
+        Btn("SettingsButton", menuHud, h.OpenSettingsButtonClicked);
         h.howToPlayButton = Btn("HowToPlayButton", menuHud, h.HowToPlayButtonClicked);
         h.noAdsButton = Btn("NoAdsButton", menuHud, () => h.PurchaseButtonClicked("noads"));
         Btn("LeaderboardButton", menuHud, h.LeaderboardButtonClicked);
@@ -227,45 +269,17 @@ static class Scene
         campaign.AddComponent<Button>();
         campaign.AddComponent<NativeCampaignBG>().bgRt = Add<Image>("NativeCampaignBg", campaign);
 
-        // The debug panel, closed at start: the parameter panels go into DebugContent.
-        GameObject debugPanel = Obj("DebugPanel", menuHud);
-        h.debugDialog = debugPanel;
-        Btn("DebugCloseButton", debugPanel, h.DebugButtonClicked);
-        Btn("ResetGameButton", debugPanel, () => h.DebugActionButtonClicked("ResetGame"));
-        Btn("ResetAppButton", debugPanel, h.DebugResetAppButtonClicked);
-        SavePanelControl save = Add<SavePanelControl>("SavePanel", debugPanel);
-        Btn("SaveButton", save.gameObject, () => save.Save("Setup1"));
-        LoadPanelControl load = Add<LoadPanelControl>("LoadPanel", debugPanel);
-        Btn("LoadButton", load.gameObject, () => load.Load("Setup1"));
-        PlusMinusPanelController plusMinus = Add<PlusMinusPanelController>("gameSpeedPlusMinusPanel", debugPanel);
-        Btn("PlusButton", plusMinus.gameObject, plusMinus.PlusButtonClicked);
-        Btn("MinusButton", plusMinus.gameObject, plusMinus.MinusButtonClicked);
-        Txt("ObjectCounter", debugPanel).gameObject.AddComponent<ObjectCounter>();
-        PlatformCollisionsHolder collisions = Add<PlatformCollisionsHolder>("PlatformCollisions", debugPanel);
-        for (int i = -1; i <= 1; i++)
-        {
-            GameObject part = Obj(i < 0 ? "BounceLeft" : i == 0 ? "BounceCenter" : "BounceRight", collisions.gameObject, i);
-            part.AddComponent<LineRenderer>();
-            BounceDirection bounce = part.AddComponent<BounceDirection>();
-            bounce.bounceForce = 10;
-            bounce.bounceDirection = Obj("Direction", part);
-            bounce.bounceDirection.transform.localEulerAngles = new Vector3(0, 0, -20 * i);
-        }
-        Btn("UpdateTrajectoriesButton", collisions.gameObject, collisions.UpdateAllTrajectories);
-        Btn("ShowTrajectoriesButton", collisions.gameObject, collisions.ShowHideAllTrajectories);
-        GameObject debugContent = Obj("DebugContent", Obj("Viewport", Obj("ParamsScroll", debugPanel)));
-        h.debugManager = debugContent.AddComponent<TTDebugManager>();
-        debugPanel.SetActive(false);
-        RegisterDebugPanelPrefabs();
+        DebugPanel(menuHud);
 
         GameObject logoGO = Obj("Logo", mainScreen);
-        Logo logo = logoGO.AddComponent<Logo>();
-        logo.logo = Obj("LogoImage", logoGO);
-        logo.logo.AddComponent<SwingInMenu>();
-        logo.hint = Txt("PlayHint", logoGO, "TAP TO PLAY").gameObject;
-        logo.playGameButton = play;
+        h.logo = logoGO.AddComponent<Logo>();
+        h.logo.logo = Obj("LogoImage", logoGO);
+        h.logo.logo.AddComponent<SwingInMenu>();
+        h.logo.hint = Txt("PlayHint", logoGO, "TAP TO PLAY").gameObject;
+        h.logo.playGameButton = play;
 
         GameObject settings = Hud("SettingsHud", mainScreen);
+        h.settingsHud = settings;
         h.settingsAnimator = settings.AddComponent<Animator>();
         Btn("CloseSettingsButton", settings, h.CloseSettingsButtonClicked);
         h.musicIsOnButton = Btn("MusicOnButton", settings, () => h.MusicToggleChanged(false));
@@ -282,6 +296,7 @@ static class Scene
 
         // Game over: its Panel's children are looked up by name while the rate-us prompt shows.
         GameObject gameover = Hud("GameoverHud", mainScreen);
+        h.gameoverHud = gameover;
         h.gameoverAnimator = gameover.AddComponent<Animator>();
         GameObject panel = Obj("Panel", gameover);
         Btn("TapToContinueImage", panel, h.CloseGameoverHudButtonClicked);
@@ -312,7 +327,50 @@ static class Scene
         h.appStartBlackPanel = Hud("AppStartBlackPanel", mainScreen);
         h.myLogo = Obj("MyLogo", menuCanvas);
         h.textTemp = Txt("TextTemp", menuCanvas, "BOUNCE").gameObject;
+        return menuCanvas;
+    }
 
+    /// <summary>
+    /// The debug panel, closed at start: the parameter panels go into its DebugContent.
+    /// </summary>
+    static void DebugPanel(GameObject menuHud)
+    {
+        GameObject debugPanel = Obj("DebugPanel", menuHud);
+        h.debugDialog = debugPanel;
+        Btn("DebugCloseButton", debugPanel, h.DebugButtonClicked);
+        Btn("ResetGameButton", debugPanel, () => h.DebugActionButtonClicked("ResetGame"));
+        Btn("ResetAppButton", debugPanel, h.DebugResetAppButtonClicked);
+        SavePanelControl save = Add<SavePanelControl>("SavePanel", debugPanel);
+        Btn("SaveButton", save.gameObject, () => save.Save("Setup1"));
+        LoadPanelControl load = Add<LoadPanelControl>("LoadPanel", debugPanel);
+        Btn("LoadButton", load.gameObject, () => load.Load("Setup1"));
+        PlusMinusPanelController plusMinus = Add<PlusMinusPanelController>("gameSpeedPlusMinusPanel", debugPanel);
+        Btn("PlusButton", plusMinus.gameObject, plusMinus.PlusButtonClicked);
+        Btn("MinusButton", plusMinus.gameObject, plusMinus.MinusButtonClicked);
+        Txt("ObjectCounter", debugPanel).gameObject.AddComponent<ObjectCounter>();
+        PlatformCollisionsHolder collisions = Add<PlatformCollisionsHolder>("PlatformCollisions", debugPanel);
+        for (int i = -1; i <= 1; i++)
+        {
+            GameObject part = Obj(i < 0 ? "BounceLeft" : i == 0 ? "BounceCenter" : "BounceRight", collisions.gameObject, i);
+            part.AddComponent<LineRenderer>();
+            BounceDirection bounce = part.AddComponent<BounceDirection>();
+            bounce.bounceForce = 10;
+            bounce.bounceDirection = Obj("Direction", part);
+            bounce.bounceDirection.transform.localEulerAngles = new Vector3(0, 0, -20 * i);
+        }
+        Btn("UpdateTrajectoriesButton", collisions.gameObject, collisions.UpdateAllTrajectories);
+        Btn("ShowTrajectoriesButton", collisions.gameObject, collisions.ShowHideAllTrajectories);
+        GameObject debugContent = Obj("DebugContent", Obj("Viewport", Obj("ParamsScroll", debugPanel)));
+        h.debugManager = debugContent.AddComponent<TTDebugManager>();
+        debugPanel.SetActive(false);
+        RegisterDebugPanelPrefabs();
+    }
+
+    /// <summary>
+    /// The run's screens: score, pause, revive.
+    /// </summary>
+    static GameObject GameCanvas()
+    {
         GameObject gameCanvas = Obj("GameCanvas");
         gameCanvas.AddComponent<Canvas>();
         GameObject gameScreen = Ui("GameScreen", gameCanvas);
@@ -352,45 +410,20 @@ static class Scene
         Btn("TapAfterRVButton", h.tapAfterRVHud, h.TapAfterRVHudClicked);
         h.blackFaderForRunStart = Hud("BlackFader", gameScreen);
 
-        // Combo mode: its panel in the game HUD, its effects on the camera and in the world.
-        ComboModeManager combo = Add<ComboModeManager>("ComboMode");
         combo.comboGO = comboPanel;
         combo.animator = comboPanel.AddComponent<Animator>();
         combo.comboText = Txt("ComboText", comboPanel);
-        combo.scoreLineManager = scoreLines;
-        combo.floorManager = floor;
-        combo.spectrumManager = spectrum;
-        combo.rippleEffects = Obj("Ripples", combo.gameObject);
-        combo.bloomEffect = bloom;
-        combo.bloomEffectBrightValue = 0.5f;
-        pc.comboModeManager = colors.comboModeManager = combo;
-
-        // Ball controller, camera and tutorial references
-        camera.platformTransform = platform.transform;
-        camera.ball = pc.ball = bc;
-        bc.ballTrail = trail;
-        bc.ballVisualEffects = ballFx;
-        bc.ballTrajectory = traj;
-        bc.tutorial = tutorial;
         tutorial.hint = Txt("TutorialHint", gameHud, "HOLD TO MOVE").gameObject;
 
-        h.mainScreen = mainScreen.GetComponent<RectTransform>();
         h.gameScreen = gameScreen.GetComponent<RectTransform>();
-        h.menuHud = menuHud;
         h.gameHud = gameHud;
-        h.gameoverHud = gameover;
-        h.settingsHud = settings;
         h.pauseHud = pause;
         h.reviveHud = revive;
-        h.logo = logo;
         h.scoreColor = Color.white;
         h.bestScoreColor = Color.yellow;
-        h.menuParticlesAnimator = menuParticlesAnimator;
         h.someLieCurve = AnimationCurve.Linear(0, 0, 1, 1);
-
-        canvases = new[] { menuCanvas.transform, gameCanvas.transform };
+        return gameCanvas;
     }
-
 
     /// <summary>
     /// The debug panel's prefabs, loaded by DataHolder from Resources at Hud/name. Their inputs are

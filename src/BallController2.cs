@@ -83,6 +83,8 @@ namespace ObroVik
 
             if (verticalState == BallVerticalState.MoveDown && transform.position.y < body.position.y - LoseDepth)
             {
+                // The End event saves the game speed that a continue restores.
+                gameFlow.EndRun();
                 gameFlow.LoseRun();
             }
         }

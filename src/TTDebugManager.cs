@@ -55,8 +55,8 @@ namespace ObroVik
         }
 
         /// <summary>
-        /// A vector panel has no controller: it is named by the id, its "Text" shows it and its input fields, in
-        /// x, y, z order, become input, input2, input3 and set the param when an edit ends.
+        /// A vector panel has no controller: it is named by the id, its "Text" shows the id, and its
+        /// input fields, in x, y, z order, become input, input2, input3 and set the param on end edit.
         /// </summary>
         private void BindVectorPanel(DebugParam param, GameObject panel)
         {

@@ -51,11 +51,12 @@ namespace ObroVik
         }
 
         /// <summary>
-        /// Called every step while the trajectory is green; only the first call counts the round.
+        /// Called every step while the trajectory is green; only the first call in flight counts
+        /// the round.
         /// </summary>
         public void PlatformInPosition()
         {
-            if (roundDone)
+            if (roundDone || BallController2.verticalState == BallController2.BallVerticalState.OnPlatform)
                 return;
             roundDone = true;
             rounds++;
