@@ -10,7 +10,7 @@ using UnityStandardAssets.ImageEffects;
 /// tag, every component with the fields a scene's inspector would set, and the assets they load.
 /// Art is absent; sizes and positions are plain world units (camera of size 10 at the origin).
 /// </summary>
-static class Scene
+public static class Scene
 {
     const float PlatformX = -1f, PlatformY = -6f;
     /// <summary>

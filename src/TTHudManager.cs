@@ -401,6 +401,7 @@ namespace ObroVik
             gameHud.SetActive(true);
 
             reviveHudWasDisplayed = false;
+            reviveNum = 1;
 
             psdk.LogEventRun();
             psdk.LogDDNAMissionStarted(false, GetStatMaxInRun("Score"));
