@@ -319,7 +319,8 @@ public static class Scene
         GameObject rate = Btn("RateButton", h.rateUsHud, h.RateUsButtonClicked);
         rate.GetComponent<Button>().onClick.AddListener(h.CloseRateUsHud);
         Btn("RateUsLaterButton", h.rateUsHud, h.CloseRateUsHud);
-        Btn("RateUsNeverButton", h.rateUsHud, h.CloseRateUsHudWithNeverShowAgain);
+        GameObject never = Btn("RateUsNeverButton", h.rateUsHud, h.CloseRateUsHudWithNeverShowAgain);
+        never.GetComponent<Button>().onClick.AddListener(h.CloseRateUsHud);
         h.restorePurchaseHud = Hud("RestorePurchaseHud", mainScreen);
         h.restorePurchaseText = Txt("RestorePurchaseText", h.restorePurchaseHud);
         Btn("RestorePurchaseCloseButton", h.restorePurchaseHud, h.CloseRestorePurchaseHudClicked);

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -14,6 +15,19 @@ public class JobTests1
     {
         return Regex.Split(output, @"^> ", RegexOptions.Multiline)
             .Where(part => part.StartsWith("show")).ToArray();
+    }
+
+    /// <summary>
+    /// Debug panel: the ball launched straight up (no sideways speed, a fixed rise) at double speed,
+    /// so every landing is perfect and the score climbs; then Play.
+    /// </summary>
+    static string[] StraightUp(params string[] more)
+    {
+        return new[] { "wait 0.5", "click DebugButton",
+            "type xVelocityRangeFloatRangePanel/InputFieldMin 0", "type xVelocityRangeFloatRangePanel/InputFieldMax 0",
+            "type yVelocityAddFloatRangePanel/InputFieldMax 0.1", "type gameSpeedFreeParamPanel/InputField 2",
+            "type ftueGraceGameSpeedFreeParamPanel/InputField 2" }.Concat(more).Append("click DebugCloseButton")
+            .Append("click PlayButton").ToArray();
     }
 
     [Fact]
@@ -34,18 +48,13 @@ public class JobTests1
     }
 
     /// <summary>
-    /// With the ball launched straight up (debug panel: no sideways speed, a fixed rise, double
-    /// speed) the tutorial ends by itself and every landing is perfect, so a streak starts combo
-    /// mode; one short hold then slides the platform away for a side hit.
+    /// With the ball launched straight up the tutorial ends by itself and every landing is perfect,
+    /// so a streak starts combo mode; one short hold then slides the platform away for a side hit.
     /// </summary>
     [Fact]
     public void Run_BouncesScoreComboAndSideHit()
     {
-        string output = ExampleRun.Play("wait 0.5", "click DebugButton",
-            "type xVelocityRangeFloatRangePanel/InputFieldMin 0", "type xVelocityRangeFloatRangePanel/InputFieldMax 0",
-            "type yVelocityAddFloatRangePanel/InputFieldMax 0.1", "type gameSpeedFreeParamPanel/InputField 2",
-            "type ftueGraceGameSpeedFreeParamPanel/InputField 2", "click DebugCloseButton",
-            "click PlayButton", "wait 10.9", "show", "hold 0.15", "wait 2", "show");
+        string output = ExampleRun.Play(StraightUp().Concat(new[] { "wait 10.9", "show", "hold 0.15", "wait 2", "show" }).ToArray());
 
         string beforeHold = output.Substring(0, output.IndexOf("> hold"));
         Assert.Contains("tutorialStepName=Round1", beforeHold);
@@ -120,23 +129,47 @@ public class JobTests1
         Assert.DoesNotContain("ReviveHud", shows[3]);
     }
 
+    /// <summary>
+    /// On a save with three records (best 30), a climbing score (1 s revive countdown, setup kept
+    /// by Save) ends by a long hold at the 4th record: game over shows score and best, settings,
+    /// then closing brings the rate-us prompt, closed for good by "never". On a later start, with
+    /// the count set so the next record is the 7th, it is not shown.
+    /// </summary>
     [Fact]
-    public void GameOver_AfterCountdown_ShowsScoreAndBest_SettingsAndCloseToMenu()
+    public void GameOver_ScoreAndBest_SettingsAndCloseToMenu_RateUsOnRecordUntilNever()
     {
-        string output = ExampleRun.Play("wait 0.5", "click PlayButton", "wait 6.5", "wait 10.5", "show",
+        string save = ExampleRun.NewSaveDir();
+        string prefs = Path.Combine(save, "PlayerPrefs.json");
+        File.WriteAllText(prefs, "{ \"ScoreRecord\": 30, \"StatMaxInRun_Score\": 30, \"NumberOfHighScores\": 3 }");
+        string output = ExampleRun.PlayIn(save, StraightUp("type reviveCounterSecondsFreeParamPanel/InputField 1",
+            "click SaveButton").Concat(new[] { "wait 6.5", "hold 0.5", "wait 3", "show",
             "click GameoverSettingsButton", "show", "click CloseSettingsButton", "wait 0.5", "show",
-            "click TapToContinueImage", "wait 1", "show");
+            "click TapToContinueImage", "wait 1", "show", "click RateUsNeverButton", "show" }).ToArray());
+        string kept = File.ReadAllText(prefs);
+        File.WriteAllText(prefs, kept.Replace("\"NumberOfHighScores\": 4", "\"NumberOfHighScores\": 6"));
+        string again = ExampleRun.PlayIn(save, "wait 0.5", "click DebugButton", "click LoadButton", "click DebugCloseButton",
+            "click PlayButton", "wait 4.5", "hold 0.5", "wait 2", "show", "click TapToContinueImage", "wait 1", "show");
 
         string[] shows = Shows(output);
-        Assert.Contains("GameoverScoreText: 30", shows[0]);
-        Assert.Contains("GameoverBestScoreText: BEST: 30", shows[0]);
+        string score = Regex.Match(shows[0], @"GameoverScoreText: (\d+)").Groups[1].Value;
+        Assert.True(int.Parse(score) > 50, shows[0]);
+        Assert.Contains("GameoverBestScoreText: BEST: " + score + "\n", shows[0]);
         Assert.Contains("Panel/TapToContinueImage [button]", shows[0]);
         Assert.DoesNotContain("ReviveHud", shows[0]);
         Assert.Contains("SettingsHud/CloseSettingsButton [button]", shows[1]);
         Assert.Contains("Panel/TapToContinueImage [button]", shows[2]);
         Assert.DoesNotContain("SettingsHud", shows[2]);
-        Assert.Contains("MenuHud/PlayButton [button]", shows[3]);
+        Assert.Contains("RateUsHud/RateUsNeverButton [button]", shows[3]);
         Assert.DoesNotContain("Gameover", shows[3]);
+        Assert.Contains("MenuHud/PlayButton [button]", shows[4]);
+        Assert.DoesNotContain("RateUsHud", shows[4]);
+        Assert.Contains("\"NumberOfHighScores\": 4", kept);
+
+        string[] later = Shows(again);
+        Assert.True(int.Parse(Regex.Match(later[0], @"GameoverScoreText: (\d+)").Groups[1].Value) > int.Parse(score), later[0]);
+        Assert.Contains("\"NumberOfHighScores\": 7", File.ReadAllText(prefs));
+        Assert.Contains("MenuHud/PlayButton [button]", later[1]);
+        Assert.DoesNotContain("RateUsHud", later[1]);
     }
 
     [Fact]

@@ -246,6 +246,18 @@ public class GameplayRules
             float second = NextLaunch();
             Assert.InRange(second, Play.Data.vyNormalBounce.min - 1, first - 4);
 
+            // The side hit broke a piece off; a streak of perfect landings heals it.
+            PlatformSides sides = UnityEngine.Object.FindObjectOfType<PlatformSides>();
+            float broken = sides.rightSideWidth;
+            Assert.True(broken < sides.startSideWidth);
+            for (int i = 0; i < Play.Data.perfectBouncesBeforeHeal; i++)
+            {
+                Assert.True(Play.Until(() => BallState == BallController2.BallVerticalState.MoveDown && Ball.transform.position.y < platform.position.y + 4));
+                Ball.transform.position = new Vector3(platform.position.x, Ball.transform.position.y, 0);
+                NextLaunch();
+            }
+            Assert.True(sides.rightSideWidth > broken);
+
             // Nothing moves the platform under the next landing: the run is lost.
             Assert.True(Play.Until(() => Play.Flow.State == TTGameFlow.GameState.LoseDialog));
             Assert.Equal(TTGameFlow.MenuState.ReviveCount, Play.Flow.menuState);
