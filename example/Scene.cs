@@ -80,7 +80,6 @@ public static class Scene
         camGO.tag = "MainCamera";
         camGO.transform.position = new Vector3(0, 0, -10);
         Camera cam = camGO.AddComponent<Camera>();
-        cam.orthographic = true;
         cam.orthographicSize = 10;
         camGO.AddComponent<AudioListener>();
         BloomOptimized bloom = camGO.AddComponent<BloomOptimized>();

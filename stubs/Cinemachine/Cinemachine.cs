@@ -1,5 +1,4 @@
-// Stand-in for the Cinemachine package: two scripts only name its namespace, which needs a type to exist.
+// Stand-in for the Cinemachine package: two scripts only name its namespace.
 namespace Cinemachine
 {
-	internal static class CinemachinePlaceholder { }
 }

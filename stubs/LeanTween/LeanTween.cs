@@ -79,12 +79,7 @@ public static class LeanTween
 		tweens.RemoveAll(d => d.target == gameObject);
 	}
 
-	public static void cancel(int uniqueId)
-	{
-		cancel(uniqueId, false);
-	}
-
-	public static void cancel(int uniqueId, bool callOnComplete)
+	public static void cancel(int uniqueId, bool callOnComplete = false)
 	{
 		LTDescr d = tweens.Find(x => x.id == uniqueId);
 		if (d == null)

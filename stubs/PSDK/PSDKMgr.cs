@@ -290,7 +290,7 @@ namespace TabTale.Plugins.PSDK
 			PsdkUpdater.Later(0, () =>
 			{
 				purchasing = false;
-				PsdkEventSystem.Instance.onBillingPurchased?.Invoke(new PurchaseIAPResult { result = PurchaseIAPResultCode.Failed, purchasedItem = new InAppItem { id = itemId }, error = BillerErrors.PurchaseFailed });
+				PsdkEventSystem.Instance.onBillingPurchased?.Invoke(new PurchaseIAPResult { result = PurchaseIAPResultCode.Failed, purchasedItem = new InAppItem { id = itemId } });
 			});
 		}
 

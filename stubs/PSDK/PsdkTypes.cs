@@ -8,21 +8,18 @@ namespace TabTale.Plugins.PSDK
 	public enum AppLifeCycleResumeState
 	{
 		ALCRS_NEW_SESSION,
-		ALCRS_RESTART_APP,
-		ALCRS_RESUME
+		ALCRS_RESTART_APP
 	}
 
 	public enum PurchaseIAPResultCode
 	{
 		Success,
-		Failed,
-		Cancelled
+		Failed
 	}
 
 	public enum BillerErrors
 	{
-		None,
-		PurchaseFailed
+		None
 	}
 
 	public class InAppItem
@@ -34,7 +31,6 @@ namespace TabTale.Plugins.PSDK
 	{
 		public PurchaseIAPResultCode result;
 		public InAppItem purchasedItem;
-		public BillerErrors error;
 	}
 
 	/// <summary>

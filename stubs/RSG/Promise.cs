@@ -1,7 +1,7 @@
 // Replacement for RSG promises (C-Sharp-Promise, not on NuGet): the members the game calls,
 // resolving and chaining for real. Handlers added after settlement run at once; a rejection skips
-// resolve handlers and reaches the next Catch or onRejected; an exception in a handler rejects
-// the promise that Then or Catch returned.
+// resolve handlers and passes to the promise Then returned; an exception in a Then handler rejects
+// that promise.
 using System;
 using System.Collections.Generic;
 
@@ -14,22 +14,12 @@ namespace RSG
 		Resolved
 	}
 
-	public interface IPromise
-	{
-		IPromise Then(Action onResolved, Action<Exception> onRejected = null);
-		IPromise Then(Func<IPromise> onResolved);
-		IPromise<T> Then<T>(Func<IPromise<T>> onResolved);
-		IPromise Catch(Action<Exception> onRejected);
-		void Done(Action onResolved, Action<Exception> onRejected = null);
-	}
+	public interface IPromise { }
 
 	public interface IPromise<T>
 	{
-		IPromise Then(Action<T> onResolved, Action<Exception> onRejected = null);
-		IPromise Then(Func<T, IPromise> onResolved);
-		IPromise<U> Then<U>(Func<T, IPromise<U>> onResolved);
-		IPromise<T> Catch(Action<Exception> onRejected);
-		void Done(Action<T> onResolved, Action<Exception> onRejected = null);
+		IPromise Then(Action<T> onResolved);
+		void Done(Action<T> onResolved);
 	}
 
 	/// <summary>
@@ -88,19 +78,6 @@ namespace RSG
 				return false;
 			}
 		}
-
-		/// <summary>
-		/// A rejection reaching a Then: handled by onRejected (the result then resolves), else
-		/// passed on.
-		/// </summary>
-		protected static Action<Exception> PassOn(Promise result, Action<Exception> onRejected)
-		{
-			return e =>
-			{
-				if (onRejected == null) result.Reject(e);
-				else if (Try(result.Reject, () => onRejected(e))) result.Resolve();
-			};
-		}
 	}
 
 	public class Promise : PromiseCore<object>, IPromise
@@ -108,39 +85,6 @@ namespace RSG
 		public void Resolve()
 		{
 			Settle(PromiseState.Resolved, null, null);
-		}
-
-		public IPromise Then(Action onResolved, Action<Exception> onRejected = null)
-		{
-			Promise p = new Promise();
-			On(v => { if (Try(p.Reject, onResolved)) p.Resolve(); }, PassOn(p, onRejected));
-			return p;
-		}
-
-		public IPromise Then(Func<IPromise> onResolved)
-		{
-			Promise p = new Promise();
-			On(v => Try(p.Reject, () => onResolved().Then(p.Resolve, p.Reject)), p.Reject);
-			return p;
-		}
-
-		public IPromise<T> Then<T>(Func<IPromise<T>> onResolved)
-		{
-			Promise<T> p = new Promise<T>();
-			On(v => Try(p.Reject, () => onResolved().Then(p.Resolve, p.Reject)), p.Reject);
-			return p;
-		}
-
-		public IPromise Catch(Action<Exception> onRejected)
-		{
-			Promise p = new Promise();
-			On(v => p.Resolve(), PassOn(p, onRejected));
-			return p;
-		}
-
-		public void Done(Action onResolved, Action<Exception> onRejected = null)
-		{
-			On(v => onResolved(), onRejected ?? (e => { }));
 		}
 	}
 
@@ -151,40 +95,16 @@ namespace RSG
 			Settle(PromiseState.Resolved, value, null);
 		}
 
-		public IPromise Then(Action<T> onResolved, Action<Exception> onRejected = null)
+		public IPromise Then(Action<T> onResolved)
 		{
 			Promise p = new Promise();
-			On(v => { if (Try(p.Reject, () => onResolved(v))) p.Resolve(); }, PassOn(p, onRejected));
+			On(v => { if (Try(p.Reject, () => onResolved(v))) p.Resolve(); }, p.Reject);
 			return p;
 		}
 
-		public IPromise Then(Func<T, IPromise> onResolved)
+		public void Done(Action<T> onResolved)
 		{
-			Promise p = new Promise();
-			On(v => Try(p.Reject, () => onResolved(v).Then(p.Resolve, p.Reject)), p.Reject);
-			return p;
-		}
-
-		public IPromise<U> Then<U>(Func<T, IPromise<U>> onResolved)
-		{
-			Promise<U> p = new Promise<U>();
-			On(v => Try(p.Reject, () => onResolved(v).Then(p.Resolve, p.Reject)), p.Reject);
-			return p;
-		}
-
-		/// <summary>
-		/// A handled rejection resolves the returned promise with the default value.
-		/// </summary>
-		public IPromise<T> Catch(Action<Exception> onRejected)
-		{
-			Promise<T> p = new Promise<T>();
-			On(p.Resolve, e => { if (Try(p.Reject, () => onRejected(e))) p.Resolve(default(T)); });
-			return p;
-		}
-
-		public void Done(Action<T> onResolved, Action<Exception> onRejected = null)
-		{
-			On(onResolved, onRejected ?? (e => { }));
+			On(onResolved, e => { });
 		}
 	}
 }

@@ -19,7 +19,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             if (!loaded.TryGetValue(path, out var o) || !type.IsInstanceOfType(o))
@@ -61,14 +60,12 @@ namespace UnityEngine
             ObjectCreationHandling = ObjectCreationHandling.Replace,
         };
 
-        public static string ToJson(object obj, bool prettyPrint = false) =>
-            JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
+        public static string ToJson(object obj) => JsonConvert.SerializeObject(obj, Formatting.None, settings);
+        public static T FromJson<T>(string json)
         {
-            object o = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : Object.Create(type);
+            object o = Object.Create(typeof(T));
             FromJsonOverwrite(json, o);
-            return o;
+            return (T)o;
         }
         public static void FromJsonOverwrite(string json, object objectToOverwrite) =>
             JsonConvert.PopulateObject(json, objectToOverwrite, settings);
@@ -111,14 +108,10 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) =>
             Prefs.TryGetValue(key, out var v) && (v is long || v is int) ? Convert.ToInt32(v) : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            Prefs.TryGetValue(key, out var v) && (v is double || v is float) ? Convert.ToSingle(v) : defaultValue;
         public static string GetString(string key, string defaultValue = "") =>
             Prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
-        public static bool HasKey(string key) => Prefs.ContainsKey(key);
         public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }
         public static void DeleteAll() { Prefs.Clear(); Save(); }
     }

@@ -55,7 +55,7 @@ namespace UnityEngine
             Debug.Log("Sound: " + clip.name);
         }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
+        public void PlayOneShot(AudioClip clip)
         {
             if (clip == null) return;
             shots.Add(Time.unscaledTime + clip.length);

@@ -6,7 +6,7 @@ using System.IO;
 namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -51,7 +51,7 @@ namespace UnityEngine
     }
 
     public enum KeyCode { Escape = 27, DownArrow = 274, RightArrow = 275, LeftArrow = 276 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Stationary, Ended }
 
     public struct Touch
     {
@@ -113,27 +113,24 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
+    public struct Scene { }
 
     public static class SceneManager
     {
-        static readonly Scene scene = new Scene { name = "Main" };
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         internal static void Loaded()
         {
             foreach (Action<Scene, LoadSceneMode> h in sceneLoaded?.GetInvocationList() ?? new Delegate[0])
-                try { h(scene, LoadSceneMode.Single); }
+                try { h(default, LoadSceneMode.Single); }
                 catch (Exception e) { Debug.LogException(e); }
         }
     }
 }
 
+// Named by a using only.
 namespace UnityEngine.Networking
 {
 }

@@ -19,7 +19,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(MonoBehaviour mb, string name, double at)> invokes = new List<(MonoBehaviour, string, double)>();
-        static readonly List<(Object obj, double at)> doomed = new List<(Object, double)>();
+        internal static readonly List<Object> doomed = new List<Object>();
         static readonly Dictionary<(Type, string), (MethodInfo, bool)> methods = new Dictionary<(Type, string), (MethodInfo, bool)>();
         internal static bool started;
 
@@ -58,8 +58,9 @@ namespace UnityEngine
             }
             RunCoroutines();
             Each("LateUpdate");
-            foreach (var d in doomed.ToArray())
-                if (d.at <= Time.t) { doomed.Remove(d); DestroyNow(d.obj); }
+            var now = doomed.ToArray();
+            doomed.Clear();
+            foreach (var d in now) DestroyNow(d);
             objects.RemoveAll(g => g.destroyed);
             behaviours.RemoveAll(b => b.destroyed);
             Input.EndFrame();
@@ -183,11 +184,6 @@ namespace UnityEngine
             foreach (var k in t.kids) if (all || k.gameObject.active) Subtree(k, list, all);
         }
 
-        internal static void ScheduleDestroy(Object obj, float delay)
-        {
-            if (obj) doomed.Add((obj, Time.t + delay));
-        }
-
         /// <summary>OnDisable and OnDestroy, then the object (and its children) equal null.</summary>
         internal static void DestroyNow(Object obj)
         {
@@ -227,8 +223,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = mb };
-            c.stack.Push(routine);
+            var c = new Coroutine { owner = mb, routine = routine };
             coroutines.Add(c);
             Step(c);
             return c;
@@ -239,44 +234,26 @@ namespace UnityEngine
             foreach (var c in coroutines) if (c.owner == mb) c.done = true;
         }
 
-        /// <summary>Runs a coroutine to its next yield; a yielded IEnumerator runs nested, and the outer one waits for it.</summary>
+        /// <summary>Runs a coroutine to its next yield.</summary>
         static void Step(Coroutine c)
         {
-            while (true)
-            {
-                var e = c.stack.Peek();
-                bool more;
-                try { more = e.MoveNext(); }
-                catch (Exception ex) { Debug.LogException(ex); c.done = true; return; }
-                if (c.done) return;
-                if (!more)
-                {
-                    c.stack.Pop();
-                    if (c.stack.Count == 0) { c.done = true; return; }
-                    continue;
-                }
-                if (e.Current is IEnumerator nested) { c.stack.Push(nested); continue; }
-                c.wait = e.Current;
-                c.frame = Time.frameCount;
-                if (c.wait is WaitForSeconds w) c.until = Time.t + w.seconds;
-                return;
-            }
+            bool more;
+            try { more = c.routine.MoveNext(); }
+            catch (Exception ex) { Debug.LogException(ex); c.done = true; return; }
+            if (c.done) return;
+            if (!more) { c.done = true; return; }
+            c.frame = Time.frameCount;
+            if (c.routine.Current is WaitForSeconds w) c.until = Time.t + w.seconds;
         }
 
-        /// <summary>Resumes those whose wait is over: null or a number for the next frame, WaitForSeconds, another Coroutine.</summary>
+        /// <summary>Resumes those whose wait is over: WaitForSeconds, else (null or a number) the next frame.</summary>
         static void RunCoroutines()
         {
             foreach (var c in coroutines.ToArray())
             {
                 if (c.done) continue;
                 if (c.owner.destroyed || !c.owner.go.activeInHierarchy) { c.done = true; continue; }
-                bool ready = c.wait switch
-                {
-                    WaitForSeconds _ => Time.frameCount > c.frame && Time.t >= c.until,
-                    Coroutine other => other.done,
-                    _ => Time.frameCount > c.frame,
-                };
-                if (ready) Step(c);
+                if (Time.frameCount > c.frame && Time.t >= c.until) Step(c);
             }
             coroutines.RemoveAll(c => c.done);
         }
@@ -287,8 +264,6 @@ namespace UnityEngine
         internal static double t, ut, ft;
         internal static float dt;
         internal static bool inFixed;
-        /// <summary>Scaled game time; inside FixedUpdate, the fixed step's time.</summary>
-        public static float time => (float)(inFixed ? ft : t);
         public static float deltaTime => inFixed ? fixedDeltaTime : dt;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
@@ -296,19 +271,16 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal object wait;
+        internal IEnumerator routine;
         internal int frame;
         internal double until;
         internal bool done;
@@ -320,14 +292,9 @@ namespace UnityEngine
 
         /// <summary>Runs to the first yield at once; stops when the object is deactivated or destroyed.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string methodName, object value = null)
-        {
-            var (m, takesArg) = EngineHost.Method(GetType(), methodName);
-            var routine = (IEnumerator)m.Invoke(this, takesArg ? new[] { value } : null);
-            return EngineHost.StartCoroutine(this, routine);
-        }
+        public Coroutine StartCoroutine(string methodName) =>
+            EngineHost.StartCoroutine(this, (IEnumerator)EngineHost.Method(GetType(), methodName).m.Invoke(this, null));
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
 
         /// <summary>Calls the method by name after time seconds of game time.</summary>
         public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time);

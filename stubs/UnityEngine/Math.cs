@@ -9,15 +9,10 @@ namespace UnityEngine
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int i) => Math.Abs(i);
         public static float Min(float a, float b) => a < b ? a : b;
-        public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
-        public static int Max(int a, int b) => a > b ? a : b;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
-        public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
-        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Tan(float f) => (float)Math.Tan(f);
@@ -31,7 +26,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Vector2 : IEquatable<Vector2>
+    public struct Vector2
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
@@ -45,22 +40,19 @@ namespace UnityEngine
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
         public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public bool Equals(Vector2 o) => x == o.x && y == o.y;
-        public override bool Equals(object o) => o is Vector2 v && Equals(v);
+        public override bool Equals(object o) => o is Vector2 v && x == v.x && y == v.y;
         public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     [Serializable]
-    public struct Vector3 : IEquatable<Vector3>
+    public struct Vector3
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
@@ -79,20 +71,14 @@ namespace UnityEngine
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-        public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
-        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-        public bool Equals(Vector3 o) => x == o.x && y == o.y && z == o.z;
-        public override bool Equals(object o) => o is Vector3 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float x, y, z, w;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
@@ -168,20 +154,14 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-        public bool Equals(Quaternion o) => x == o.x && y == o.y && z == o.z && w == o.w;
-        public override bool Equals(object o) => o is Quaternion q && Equals(q);
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
         public override string ToString() => $"({x:F5}, {y:F5}, {z:F5}, {w:F5})";
     }
 
     [Serializable]
-    public struct Color : IEquatable<Color>
+    public struct Color
     {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
         public static Color white => new Color(1, 1, 1, 1);
         public static Color red => new Color(1, 0, 0, 1);
         public static Color green => new Color(0, 1, 0, 1);
@@ -189,12 +169,6 @@ namespace UnityEngine
         public static Color yellow => new Color(1, 0.921568632f, 0.0156862754f, 1);
         public static Color cyan => new Color(0, 1, 1, 1);
         public static Color magenta => new Color(1, 0, 1, 1);
-        public static bool operator ==(Color x, Color y) =>
-            (x.r - y.r) * (x.r - y.r) + (x.g - y.g) * (x.g - y.g) + (x.b - y.b) * (x.b - y.b) + (x.a - y.a) * (x.a - y.a) < 9.99999944E-11f;
-        public static bool operator !=(Color x, Color y) => !(x == y);
-        public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
-        public override bool Equals(object o) => o is Color c && Equals(c);
-        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
@@ -250,25 +224,6 @@ namespace UnityEngine
             Array.Sort(c, (p, q) => time(p).CompareTo(time(q)));
             return c;
         }
-
-        static float Eval<T>(T[] keys, Func<T, float> time, Func<T, float> val, float t)
-        {
-            if (keys.Length == 0) return 1f;
-            if (t <= time(keys[0])) return val(keys[0]);
-            for (int i = 1; i < keys.Length; i++)
-            {
-                if (t <= time(keys[i]))
-                {
-                    float t0 = time(keys[i - 1]), t1 = time(keys[i]);
-                    return Mathf.LerpUnclamped(val(keys[i - 1]), val(keys[i]), t1 > t0 ? (t - t0) / (t1 - t0) : 1f);
-                }
-            }
-            return val(keys[keys.Length - 1]);
-        }
-
-        public Color Evaluate(float t) => new Color(
-            Eval(ck, k => k.time, k => k.color.r, t), Eval(ck, k => k.time, k => k.color.g, t),
-            Eval(ck, k => k.time, k => k.color.b, t), Eval(ak, k => k.time, k => k.alpha, t));
     }
 
     [Serializable]
@@ -298,7 +253,7 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(t0, v0, 0, s), new Keyframe(t1, v1, s, 0));
         }
 
-        /// <summary>Clamped outside the keys; cubic Hermite between them (a step where a tangent is infinite).</summary>
+        /// <summary>Clamped outside the keys; cubic Hermite between them.</summary>
         public float Evaluate(float t)
         {
             if (k.Length == 0) return 0f;
@@ -308,8 +263,6 @@ namespace UnityEngine
             while (k[i].time < t) i++;
             Keyframe a = k[i - 1], b = k[i];
             float dt = b.time - a.time;
-            if (dt <= 0f) return b.value;
-            if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
             float s = (t - a.time) / dt, s2 = s * s, s3 = s2 * s;
             return (2 * s3 - 3 * s2 + 1) * a.value + (s3 - 2 * s2 + s) * a.outTangent * dt
                  + (-2 * s3 + 3 * s2) * b.value + (s3 - s2) * b.inTangent * dt;

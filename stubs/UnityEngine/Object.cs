@@ -27,31 +27,25 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        /// <summary>Destroyed at the end of the frame (or after t seconds of game time).</summary>
-        public static void Destroy(Object obj, float t = 0f) => EngineHost.ScheduleDestroy(obj, t);
+        /// <summary>Destroyed at the end of the frame.</summary>
+        public static void Destroy(Object obj) { if (obj) EngineHost.doomed.Add(obj); }
         public static void DontDestroyOnLoad(Object target) { }
 
-        public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object =>
-            (T)FindObjectsOfType(typeof(T), includeInactive).FirstOrDefault();
-        public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object =>
-            FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive = false) =>
-            EngineHost.objects.Where(g => g.inScene && !g.destroyed && (includeInactive || g.activeInHierarchy))
-                .SelectMany(g => g.comps.Cast<Object>().Prepend(g)).Where(type.IsInstanceOfType).ToArray();
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            EngineHost.objects.Where(g => g.inScene && !g.destroyed && g.activeInHierarchy)
+                .SelectMany(g => g.comps.Cast<Object>().Prepend(g)).OfType<T>().ToArray();
 
-        public static T Instantiate<T>(T original) where T : Object => Copy(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays = false) where T : Object =>
-            Copy(original, parent, worldPositionStays, null, null);
+        public static T Instantiate<T>(T original) where T : Object => Copy(original, null, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Copy(original, parent, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            Copy(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            Copy(original, parent, true, position, rotation);
+            Copy(original, null, position, rotation);
 
         /// <summary>
         /// A GameObject (or a component's whole GameObject) is copied with its hierarchy; references
         /// inside the copy point at the copies. The copy is in the scene and wakes as a new object.
         /// </summary>
-        static T Copy<T>(T original, Transform parent, bool stays, Vector3? pos, Quaternion? rot) where T : Object
+        static T Copy<T>(T original, Transform parent, Vector3? pos, Quaternion? rot) where T : Object
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -68,7 +62,7 @@ namespace UnityEngine
                 if (kv.Key is Component c) Copier.CopyFields(c, kv.Value, map);
             copy.name = src.name + "(Clone)";
             Transform t = copy.transform;
-            if (parent != null) t.SetParent(parent, stays);
+            if (parent != null) t.SetParent(parent, false);
             else { t.position = src.transform.position; t.rotation = src.transform.rotation; }
             if (pos.HasValue) { t.position = pos.Value; t.rotation = rot.Value; }
             EngineHost.Wake(copy);
@@ -297,12 +291,10 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
-        public string tag { get => go.tag; set => go.tag = value; }
         public bool CompareTag(string tag) => go.CompareTag(tag);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public T[] GetComponents<T>() => go.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
     }
 
@@ -319,7 +311,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type)
         {
             var o = (ScriptableObject)Activator.CreateInstance(type, true);

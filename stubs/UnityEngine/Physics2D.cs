@@ -58,7 +58,7 @@ namespace UnityEngine
         static void Send(Collider2D self, Collider2D other, bool trigger, string phase, Vector2[] pts)
         {
             string msg = (trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
-            object arg = trigger ? (object)other : new Collision2D(other, pts);
+            object arg = trigger ? (object)other : new Collision2D(pts);
             var targets = new List<GameObject> { self.gameObject };
             var body = self.attachedRigidbody;
             if (body != null && body.gameObject != self.gameObject) targets.Add(body.gameObject);
@@ -221,16 +221,12 @@ namespace UnityEngine
         public Vector2 point { get; internal set; }
     }
 
-    /// <summary>Seen from the receiving side: collider and gameObject are the other one's.</summary>
     public class Collision2D
     {
-        public Collider2D collider { get; }
-        public GameObject gameObject => collider.gameObject;
         public ContactPoint2D[] contacts { get; }
 
-        internal Collision2D(Collider2D other, Vector2[] points)
+        internal Collision2D(Vector2[] points)
         {
-            collider = other;
             contacts = points.Select(p => new ContactPoint2D { point = p }).ToArray();
         }
     }

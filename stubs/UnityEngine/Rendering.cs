@@ -1,39 +1,27 @@
 // Stand-in for the Unity engine: rendering (cameras, renderers, materials, animators); state is kept, nothing is drawn.
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
+    /// <summary>Orthographic: orthographicSize is half the view's height.</summary>
     public class Camera : Behaviour
     {
-        public bool orthographic;
         public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
 
-        /// <summary>The first active camera tagged MainCamera, else the first active camera.</summary>
-        public static Camera main
-        {
-            get
-            {
-                var all = FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
-                return all.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? all.FirstOrDefault();
-            }
-        }
+        /// <summary>The first active camera tagged MainCamera.</summary>
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
         public float aspect => (float)Screen.width / Screen.height;
-
-        /// <summary>Half the view's height at a distance along the camera's forward axis.</summary>
-        float HalfHeight(float depth) => orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * depth;
 
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
             Vector3 l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-            float h = HalfHeight(l.z);
+            float h = orthographicSize;
             return new Vector3(l.x / (2f * h * aspect) + 0.5f, l.y / (2f * h) + 0.5f, l.z);
         }
 
         public Vector3 ViewportToWorldPoint(Vector3 v)
         {
-            float h = HalfHeight(v.z);
+            float h = orthographicSize;
             return transform.position + transform.rotation * new Vector3((v.x - 0.5f) * 2f * h * aspect, (v.y - 0.5f) * 2f * h, v.z);
         }
     }
@@ -76,11 +64,15 @@ namespace UnityEngine
         public AnimationCurve widthCurve = new AnimationCurve();
     }
 
-    /// <summary>Keeps the triggers it was sent, in order.</summary>
+    /// <summary>Nothing is animated.</summary>
     public class Animator : Behaviour
     {
-        public readonly List<string> triggers = new List<string>();
-        public void SetTrigger(string name) => triggers.Add(name);
+        /// <summary>
+        /// Every trigger sent, in order: the state an animation would start from.
+        /// </summary>
+        public readonly System.Collections.Generic.List<string> triggers = new System.Collections.Generic.List<string>();
+
+        public void SetTrigger(string name) { triggers.Add(name); }
     }
 
     public class Canvas : Behaviour { }
@@ -92,7 +84,6 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        public static int qualityLevel;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => qualityLevel = index;
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { }
     }
 }

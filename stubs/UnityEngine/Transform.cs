@@ -14,7 +14,6 @@ namespace UnityEngine
         [System.NonSerialized] internal List<Transform> kids = new List<Transform>();
 
         public Vector3 localPosition { get => lp; set => lp = value; }
-        public Quaternion localRotation { get => lr; set => lr = value.normalized; }
         public Vector3 localScale { get => ls; set => ls = value; }
         public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
 
@@ -32,7 +31,7 @@ namespace UnityEngine
         public Vector3 lossyScale => par == null ? ls : Vector3.Scale(par.lossyScale, ls);
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
 
-        public Transform parent { get => par; set => SetParent(value, true); }
+        public Transform parent => par;
         public int childCount => kids.Count;
         public Transform GetChild(int index) => kids[index];
         public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
