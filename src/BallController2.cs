@@ -95,7 +95,7 @@ namespace ObroVik
                 return;
 
             float hitRatio = platformController.BallHitPlatform(col.contacts);
-            isPerfectHit = Mathf.Abs(hitRatio) <= 1;
+            isPerfectHit = dataHolder.generalData.godMode || Mathf.Abs(hitRatio) <= 1;
 
             verticalState = BallVerticalState.OnPlatform;
             Hold();

@@ -1,11 +1,10 @@
+namespace ObroVik{
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace ObroVik
+[CreateAssetMenu(fileName = "SoundsData", menuName = "ObroVik/Sounds Data")]
+public class ScriptableSounds : ScriptableObject
 {
-    [CreateAssetMenu(fileName = "SoundsData", menuName = "ObroVik/Sounds Data")]
-    public class ScriptableSounds : ScriptableObject
-    {
-        public List<ScriptableClip> sounds;
-    }
+	public List<ScriptableClip> sounds;
+}
 }

@@ -553,6 +553,7 @@ namespace ObroVik
                 // This uses up the one revive offer for the run. HandleInterstitialOnFail then
                 // skips the revive HUD on the next loss.
                 reviveNum--;
+                ++gameFlow.offeredRevives;
 
                 myLogo.SetActive(true);
 

@@ -59,6 +59,7 @@ namespace ObroVik
             if (roundDone || BallController2.verticalState == BallController2.BallVerticalState.OnPlatform)
                 return;
             roundDone = true;
+            hint.SetActive(false);
             rounds++;
             LogStep("Round" + rounds);
         }
@@ -73,6 +74,7 @@ namespace ObroVik
             {
                 roundDone = false;
                 stopIgnoreTouch = true;
+                ShowHint();
             }
 
             if (IsActive && rounds >= dataHolder.generalData.tutorialBounceRounds)
@@ -88,12 +90,21 @@ namespace ObroVik
 
         public void TouchStarted()
         {
-            hint.SetActive(IsActive);
+            hint.SetActive(false);
         }
 
         public void TouchStopped()
         {
-            hint.SetActive(false);
+            if (IsPlaying())
+                ShowHint();
+        }
+
+        /// <summary>
+        /// The hint shows while the tutorial waits for the finger: until the round is done.
+        /// </summary>
+        private void ShowHint()
+        {
+            hint.SetActive(IsActive && !roundDone);
         }
 
         private void LogStep(string stepName)
@@ -118,11 +129,18 @@ namespace ObroVik
             {
                 LogStep("Started");
             }
+            ShowHint();
+        }
+
+        public override void OnRunLose()
+        {
+            hint.SetActive(false);
         }
 
         public override void OnRunContinue()
         {
             ResetRound();
+            ShowHint();
         }
 
         public override void OnRunExit()

@@ -127,6 +127,9 @@ public class JobTests1
         Assert.Contains("PSDK location: show preLevel", output);
         Assert.Contains("MenuHud/PlayButton [button]", shows[3]);
         Assert.DoesNotContain("ReviveHud", shows[3]);
+        // The skipped revive was offered; the taken ones were used.
+        Assert.Contains("revive_status=offered_yes_clciked_no", output);
+        Assert.Equal(2, Regex.Matches(output, "revive_status=offered_yes_clicked_yes").Count);
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using ObroVik;
+using TabTale.Plugins.PSDK;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -75,6 +76,37 @@ public class OwnPieceRules
         Assert.False(TTUserSettings.VibratesOn);
         Assert.True(TTUserSettings.SfxOn);
         TTUserSettings.MusicOn = TTUserSettings.VibratesOn = true;
+    }
+
+    [Fact]
+    public void MusicTurnedOffKeepsItsRotationPlayingSilently()
+    {
+        Play.ToMenu();
+        Play.Click("SettingsButton");
+        Play.Click("MusicOnButton");
+        try
+        {
+            // The next clip of the rotation starts within 24 s.
+            string heard = Play.Printed(() => SceneFixture.Frames(60 * 25));
+            Assert.Matches(@"Sound: (intro|loop\d|brake\d) \(volume 0\)", heard);
+            Assert.DoesNotMatch(@"Sound: (intro|loop\d|brake\d)\n", heard);
+        }
+        finally
+        {
+            Play.Click("MusicOffButton");
+            Play.Click("CloseSettingsButton");
+            Play.ToMenu();
+        }
+    }
+
+    [Fact]
+    public void BoughtNoAdsHidesItsButtonWhenBillingStarts()
+    {
+        Play.ToMenu();
+        Assert.NotNull(GameObject.Find("NoAdsButton"));
+        PsdkBilling.SetPurchasedForTest("noads");
+        PsdkEventSystem.Instance.onBillingInit(BillerErrors.None);
+        Assert.Null(GameObject.Find("NoAdsButton"));
     }
 
     [Fact]
@@ -279,6 +311,26 @@ public class GameplayRules
     }
 
     [Fact]
+    public void InGodModeASideLandingLaunchesAsAPerfectOne()
+    {
+        Play.StartRun(tutorial: false);
+        Play.Data.godMode = true;
+        try
+        {
+            float first = NextLaunch();
+            Transform platform = GameObject.Find("Platform").transform;
+            Assert.True(Play.Until(() => BallState == BallController2.BallVerticalState.MoveDown && Ball.transform.position.y < platform.position.y + 4));
+            Ball.transform.position = new Vector3(platform.position.x + 1.6f, Ball.transform.position.y, 0);
+            Assert.True(NextLaunch() >= first);
+        }
+        finally
+        {
+            Play.Data.godMode = false;
+            Play.ToMenu();
+        }
+    }
+
+    [Fact]
     public void TutorialEndsAfterItsRoundAndIsNotActiveOnTheNextRun()
     {
         PlayerPrefs.DeleteKey("TutorialCompleted");
@@ -289,15 +341,27 @@ public class GameplayRules
         {
             Play.StartRun(tutorial: true);
             Assert.Equal(TTGameFlow.IngameState.Tutorial, Play.Flow.RunState);
+            // The hint shows while the tutorial waits for the finger, and hides while it is down.
+            GameObject hint = UnityEngine.Object.FindObjectOfType<Tutorial>().hint;
+            Assert.True(hint.activeSelf);
             NextLaunch();
-            // Held from the launch: the platform follows the ball until the trajectory is green.
             Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            Input.SetMouseButton(0, true);
+            SceneFixture.Frames(1);
+            Assert.False(hint.activeSelf);
+            Input.SetMouseButton(0, false);
+            SceneFixture.Frames(1);
+            Assert.True(hint.activeSelf);
+            // Held from then on: the platform follows the ball until the trajectory is green.
             Input.SetMouseButton(0, true);
             Assert.True(Play.Until(() => BallState == BallController2.BallVerticalState.OnPlatform));
             Input.SetMouseButton(0, false);
+            SceneFixture.Frames(1);
+            Assert.False(hint.activeSelf);
             Assert.True(Tutorial.IsActive);
             Assert.True(Play.Until(() => BallState == BallController2.BallVerticalState.MoveUp));
             Assert.False(Tutorial.IsActive);
+            Assert.False(hint.activeSelf);
             Assert.Equal(TTGameFlow.IngameState.Normal, Play.Flow.RunState);
 
             Play.ToMenu();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: audio. A sound plays for its clip's length of unscaled time and prints "Sound: <clip name>" when it starts.
+// Stand-in for the Unity engine: audio. A sound plays for its clip's length of unscaled time and prints "Sound: <clip name>" when it starts, with " (volume 0)" on a silent source.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,15 +52,18 @@ namespace UnityEngine
             if (clip == null) return;
             playing = true;
             end = Time.unscaledTime + clip.length;
-            Debug.Log("Sound: " + clip.name);
+            Heard(clip);
         }
 
         public void PlayOneShot(AudioClip clip)
         {
             if (clip == null) return;
             shots.Add(Time.unscaledTime + clip.length);
-            Debug.Log("Sound: " + clip.name);
+            Heard(clip);
         }
+
+        /// <summary>A sound started on a silent source says so.</summary>
+        void Heard(AudioClip clip) => Debug.Log("Sound: " + clip.name + (volume > 0f ? "" : " (volume 0)"));
 
         public void Stop()
         {

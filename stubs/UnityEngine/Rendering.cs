@@ -33,7 +33,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Material() { }
         public Material(Shader shader) { }
     }
 
@@ -67,12 +66,7 @@ namespace UnityEngine
     /// <summary>Nothing is animated.</summary>
     public class Animator : Behaviour
     {
-        /// <summary>
-        /// Every trigger sent, in order: the state an animation would start from.
-        /// </summary>
-        public readonly System.Collections.Generic.List<string> triggers = new System.Collections.Generic.List<string>();
-
-        public void SetTrigger(string name) { triggers.Add(name); }
+        public void SetTrigger(string name) { }
     }
 
     public class Canvas : Behaviour { }
