@@ -259,6 +259,18 @@ public class GameplayRules
         return BallRb.velocity.y;
     }
 
+    /// <summary>
+    /// Above the platform on the way down, moves the ball over the platform's centre plus dx;
+    /// gives the launch after that landing.
+    /// </summary>
+    static float LaunchAfterLandingAt(float dx)
+    {
+        Transform platform = GameObject.Find("Platform").transform;
+        Assert.True(Play.Until(() => BallState == BallController2.BallVerticalState.MoveDown && Ball.transform.position.y < platform.position.y + 4));
+        Ball.transform.position = new Vector3(platform.position.x + dx, Ball.transform.position.y, 0);
+        return NextLaunch();
+    }
+
     [Fact]
     public void PerfectLandingRaisesSideHitLowersAMissLosesAndTheReviveCountExpires()
     {
@@ -271,11 +283,8 @@ public class GameplayRules
             Assert.InRange(first, Play.Data.vyPerfectBounce.min - 1, Play.Data.vyNormalBounce.min + Play.Data.yVelocityAdd.max + 1);
             Assert.True(first > Play.Data.vyNormalBounce.min);
 
-            // Above the platform on the way down, the ball is moved over the right side.
-            Transform platform = GameObject.Find("Platform").transform;
-            Assert.True(Play.Until(() => BallState == BallController2.BallVerticalState.MoveDown && Ball.transform.position.y < platform.position.y + 4));
-            Ball.transform.position = new Vector3(platform.position.x + 1.6f, Ball.transform.position.y, 0);
-            float second = NextLaunch();
+            // The ball lands on the right side.
+            float second = LaunchAfterLandingAt(1.6f);
             Assert.InRange(second, Play.Data.vyNormalBounce.min - 1, first - 4);
 
             // The side hit broke a piece off; a streak of perfect landings heals it.
@@ -284,9 +293,7 @@ public class GameplayRules
             Assert.True(broken < sides.startSideWidth);
             for (int i = 0; i < Play.Data.perfectBouncesBeforeHeal; i++)
             {
-                Assert.True(Play.Until(() => BallState == BallController2.BallVerticalState.MoveDown && Ball.transform.position.y < platform.position.y + 4));
-                Ball.transform.position = new Vector3(platform.position.x, Ball.transform.position.y, 0);
-                NextLaunch();
+                LaunchAfterLandingAt(0);
             }
             Assert.True(sides.rightSideWidth > broken);
 
@@ -318,10 +325,7 @@ public class GameplayRules
         try
         {
             float first = NextLaunch();
-            Transform platform = GameObject.Find("Platform").transform;
-            Assert.True(Play.Until(() => BallState == BallController2.BallVerticalState.MoveDown && Ball.transform.position.y < platform.position.y + 4));
-            Ball.transform.position = new Vector3(platform.position.x + 1.6f, Ball.transform.position.y, 0);
-            Assert.True(NextLaunch() >= first);
+            Assert.True(LaunchAfterLandingAt(1.6f) >= first);
         }
         finally
         {
