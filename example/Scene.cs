@@ -318,8 +318,7 @@ public static class Scene
         GameObject rate = Btn("RateButton", h.rateUsHud, h.RateUsButtonClicked);
         rate.GetComponent<Button>().onClick.AddListener(h.CloseRateUsHud);
         Btn("RateUsLaterButton", h.rateUsHud, h.CloseRateUsHud);
-        GameObject never = Btn("RateUsNeverButton", h.rateUsHud, h.CloseRateUsHudWithNeverShowAgain);
-        never.GetComponent<Button>().onClick.AddListener(h.CloseRateUsHud);
+        Btn("RateUsNeverButton", h.rateUsHud, h.CloseRateUsHudWithNeverShowAgain);
         h.restorePurchaseHud = Hud("RestorePurchaseHud", mainScreen);
         h.restorePurchaseText = Txt("RestorePurchaseText", h.restorePurchaseHud);
         Btn("RestorePurchaseCloseButton", h.restorePurchaseHud, h.CloseRestorePurchaseHudClicked);

@@ -299,16 +299,16 @@ namespace ObroVik
         }
 
         /// <summary>
-        /// Moves the transparent edge forward by 0.02 of the gradient each fixed step. When it
-        /// reaches the decay bound, it hands over to the full gradient and starts erasing.
+        /// Moves the transparent edge forward by trajectoryBuildPercentFactor of the gradient each
+        /// fixed step. When it reaches the decay bound, it hands over to the full gradient and
+        /// starts erasing.
         /// </summary>
         private void BuildTrajectory()
         {
             trajectoryBuildFrame++;
 
-            // 0.02 per frame, so a full undecayed reveal takes 50 fixed steps whatever the build
-            // time is.
-            trajectoryAlphaKeys[1].time = trajectoryBuildFrame * 0.02f;
+            // A full undecayed reveal takes trajectoryBuildTotalFrames fixed steps.
+            trajectoryAlphaKeys[1].time = trajectoryBuildFrame * trajectoryBuildPercentFactor;
             bool endFull = trajectoryAlphaKeys[1].time >= (1.0f - (decayValue * 0.01f));
             var gak = lr.colorGradient.colorKeys;
             Gradient gradientToCopy = (isBuildRed) ? redGradient : yellowGradient;

@@ -9,7 +9,7 @@ namespace ObroVik
         {
             if (input >= '0' && input <= '9') 
                 return input - '0';
-            return input - 'A'  + 10;          
+            return char.ToUpper(input) - 'A'  + 10;          
         }
         
         /// <summary>

@@ -110,7 +110,8 @@ namespace ObroVik
                     input2.text = ((FloatRange)value).max.ToString();
                     break;
                 case ParamType.IntRange:
-                    value = newValue.PlayerPrefToVector2();
+                    Vector2 intRangeValue = newValue.PlayerPrefToVector2();
+                    value = new IntRange((int)intRangeValue.x, (int)intRangeValue.y);
                     input.text = ((IntRange)value).min.ToString();
                     input2.text = ((IntRange)value).max.ToString();
                     break;

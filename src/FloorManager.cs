@@ -180,7 +180,7 @@ namespace ObroVik
             this.landmarksMovedInLastRun = true;
             FloorLine lastLine = this.lines.Dequeue();
             this.lines.Enqueue(lastLine);
-            var line_position_x = lastLine.transform.position.x + ((float)this.activeLines * this.lineIinterval);
+            var line_position_x = lastLine.transform.localPosition.x + ((float)this.activeLines * this.lineIinterval);
             lastLine.Reposition(line_position_x);
         }
 

@@ -18,7 +18,7 @@ public class NativeCampaignBG : MonoBehaviour
     /// <summary>
     /// Static, so shared by every instance and kept across scene loads.
     /// </summary>
-    private static bool _firstPlay;
+    private static bool _firstPlay = true;
 
     private void OnEnable()
     {

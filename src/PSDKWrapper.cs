@@ -167,11 +167,20 @@ namespace ObroVik
 			if (psdkEvents == null)
 				return;
 
+			SceneManager.sceneLoaded -= OnSceneLoaded;
 			psdkEvents.onPsdkReady -= OnPsdkReady;
 			psdkEvents.onResumeEvent -= OnPsdkResumed;
+			psdkEvents.onLocationLoadedEvent -= PsdkEvents_onLocationLoadedEvent;
+			psdkEvents.onClosedEvent -= PsdkEvents_onClosedEvent;
+			psdkEvents.onShownFailedEvent -= PsdkEvents_onLocationFailedEvent;
+			psdkEvents.pauseGameMusicEvent -= PsdkEvents_pauseGameMusicEvent;
+			psdkEvents.onRewardedAdDidClosedWithResultEvent -= PsdkEvents_onRewardedAdDidClosedWithResultEvent;
 			psdkEvents.onBillingPurchaseRestored -= PsdkEvents_BillingPurchaseRestored;
 			psdkEvents.onBillingPurchased -= PsdkEvents_BillingPurchaseComplete;
 			psdkEvents.onBillingPurchaseRestored -= PsdkEvents_NotifyOnBillingPurchaseRestored;
+			psdkEvents.onBillingInit -= PsdkEvents_BillingInit;
+			psdkEvents.onSocialAuthenticate -= PsdkEvents_OnSocialAuthenticate;
+			psdkEvents.onSocialSignOut -= PsdkEvents_OnSocialSignOut;
 		}
 
 		protected override void OnDestroy()
@@ -776,8 +785,9 @@ namespace ObroVik
 
 
 		/// <summary>
-		/// The GLD service is fetched lazily and cached in a static. Every path returns obj as
-		/// passed in. A missing service, empty JSON or a parse exception is only logged.
+		/// The GLD service is fetched lazily and cached in a static. Every path returns obj; valid
+		/// JSON overwrites its fields first. A missing service, empty JSON or a parse exception is
+		/// only logged.
 		/// </summary>
 		public static T LoadObjFromPSDK<T>(T obj, string gldFilePath = "") where T : ScriptableObject
 		{
@@ -800,7 +810,7 @@ namespace ObroVik
 					return obj != null ? obj : null;
 				}
 
-				JsonUtility.FromJson<T>(json);
+				JsonUtility.FromJsonOverwrite(json, obj);
 
 			}
 			catch (Exception e)

@@ -21,7 +21,7 @@ namespace ObroVik
         public float dropOffSize = 0.4f;
 
         private float currentPlatformSideWidth = 0;
-        private DateTime timeToStartSideShrink = new DateTime();
+        private float timeToStartSideShrink = 0;
         private bool sideShrinkStarted = false;
         private LTDescr shrinkTween;
         public GameObject leftSideFallingPiecePrefab;
@@ -37,9 +37,9 @@ namespace ObroVik
         {
             if (!IsPlaying() || gameFlow.RunState != TTGameFlow.IngameState.Normal) return;
 
-            // Starts one tween per run after the delay, easing the width cap from max to min over
-            // shrinkDurationSeconds.
-            if (!sideShrinkStarted && timeToStartSideShrink <= DateTime.Now)
+            // Starts one tween per run after the delay of play time, easing the width cap from max
+            // to min over shrinkDurationSeconds.
+            if (!sideShrinkStarted && (timeToStartSideShrink -= Time.deltaTime) <= 0)
             {
                 sideShrinkStarted = true;
                 shrinkTween = LeanTween.value(gameObject, ShrinkSide, dataHolder.generalData.platformSideWidth.max, dataHolder.generalData.platformSideWidth.min, dataHolder.generalData.shrinkDurationSeconds).setOnComplete(ShrinkSideEnded);
@@ -47,19 +47,21 @@ namespace ObroVik
 
             
 
-            // The cap only lowers a side that is wider than the cap; it never widens one.
+            // The cap only lowers a side that is wider than the cap; it never widens one. God mode
+            // doubles the cap as it doubles the sides.
             if (dataHolder.generalData.useSidesShrink)
             {
-                if (leftSideWidth > currentPlatformSideWidth)
+                float sideCap = dataHolder.generalData.godMode ? currentPlatformSideWidth * 2 : currentPlatformSideWidth;
+                if (leftSideWidth > sideCap)
                 {
-                    leftBody.transform.localScale = new Vector3(currentPlatformSideWidth, 1, 1);
-                    leftSideWidth = currentPlatformSideWidth;
+                    leftBody.transform.localScale = new Vector3(sideCap, 1, 1);
+                    leftSideWidth = sideCap;
                 }
 
-                if (rightSideWidth > currentPlatformSideWidth)
+                if (rightSideWidth > sideCap)
                 {
-                    rightBody.transform.localScale = new Vector3(currentPlatformSideWidth, 1, 1);
-                    rightSideWidth = currentPlatformSideWidth;
+                    rightBody.transform.localScale = new Vector3(sideCap, 1, 1);
+                    rightSideWidth = sideCap;
                 }
             }
        
@@ -135,7 +137,7 @@ namespace ObroVik
         public override void OnRunEnter()
         {
             sideShrinkStarted = false;
-            timeToStartSideShrink = DateTime.Now.AddSeconds(dataHolder.generalData.shrinkDelaySeconds);
+            timeToStartSideShrink = dataHolder.generalData.shrinkDelaySeconds;
             currentPlatformSideWidth = dataHolder.generalData.platformSideWidth.max;
             Debug.Log("OnRunEnter - currentPlatformSideWidth=" + currentPlatformSideWidth);
             SetUpPlatformSize();

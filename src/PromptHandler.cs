@@ -26,11 +26,13 @@ namespace ObroVik
         }
 
         /// <summary>
-        /// Cancels any running tweens first so a restarted sequence does not fight an earlier fade.
+        /// Cancels any running sequence and tweens first so a restarted sequence does not fight an
+        /// earlier fade.
         /// </summary>
         public void StartFadeSequence()
         {
             fadeIsActive = true;
+            StopCoroutine("StartFadeSequenceCoro");
             LeanTween.cancel(this.gameObject);
             StartCoroutine("StartFadeSequenceCoro");
         }

@@ -172,6 +172,7 @@ namespace ObroVik
         void FadeBGComboToNormal(float value) {
             if(TTUserSettings.MusicOn)
             {
+                bgVolume = value;
 		        bgAudioSources.ElementAt(0).volume = musicIsPaused ? 0 : value;
 		        bgAudioSources.ElementAt(1).volume = musicIsPaused ? 0 : value;
                 comboAudioSource.volume = musicIsPaused ? 0 : 1 - value;

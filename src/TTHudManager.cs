@@ -822,12 +822,16 @@ namespace ObroVik
         }
 
         /// <summary>
-        /// Unlike CloseRateUsHud, this neither restores the menu or game-over visuals nor reads
+        /// Unlike CloseRateUsHud, this neither restores the game-over visuals nor reads
         /// gameoverHud.
         /// </summary>
         public void CloseRateUsHudWithNeverShowAgain()
         {
             rateUsHud.SetActive(false);
+            if (gameFlow.menuStateBeforeRateUs == TTGameFlow.MenuState.Main)
+            {
+                menuHud.SetActive(true);
+            }
             if (startRunAfterInstertitial)
             {
                 startRunAfterInstertitial = false;

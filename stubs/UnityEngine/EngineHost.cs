@@ -229,9 +229,9 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopCoroutines(MonoBehaviour mb)
+        internal static void StopCoroutines(MonoBehaviour mb, string methodName = null)
         {
-            foreach (var c in coroutines) if (c.owner == mb) c.done = true;
+            foreach (var c in coroutines) if (c.owner == mb && (methodName == null || c.method == methodName)) c.done = true;
         }
 
         /// <summary>Runs a coroutine to its next yield.</summary>
@@ -281,6 +281,7 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
+        internal string method;
         internal int frame;
         internal double until;
         internal bool done;
@@ -292,9 +293,14 @@ namespace UnityEngine
 
         /// <summary>Runs to the first yield at once; stops when the object is deactivated or destroyed.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string methodName) =>
-            EngineHost.StartCoroutine(this, (IEnumerator)EngineHost.Method(GetType(), methodName).m.Invoke(this, null));
+        public Coroutine StartCoroutine(string methodName)
+        {
+            Coroutine c = EngineHost.StartCoroutine(this, (IEnumerator)EngineHost.Method(GetType(), methodName).m.Invoke(this, null));
+            if (c != null) c.method = methodName;
+            return c;
+        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
+        public void StopCoroutine(string methodName) => EngineHost.StopCoroutines(this, methodName);
 
         /// <summary>Calls the method by name after time seconds of game time.</summary>
         public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time);
