@@ -51,8 +51,8 @@ namespace ObroVik
                     imageHolder.transform.up = Vector3.up;
                 }
 
-                Vector2 fix = Vector2.Lerp(minScale, maxScale, percent);
-                imageHolder.transform.localScale = new Vector3(fix.x, fix.y);
+                Vector2 scale = Vector2.Lerp(minScale, maxScale, percent);
+                imageHolder.transform.localScale = new Vector3(scale.x, scale.y);
 
                 // Uses wall-clock time, so the thud expires even while timeScale is slowed.
                 if ((isThudEffectActive) && (thudEffectExpire <= DateTime.Now))

@@ -15,8 +15,8 @@ namespace ObroVik
         {
             var paramId = gameObject.name.Replace("DropListPanel", string.Empty);
             debugManager.SetParam(paramId, string.Empty);
-            Dropdown get = transform.Find("Dropdown").gameObject.GetComponent<Dropdown>();
-            debugManager.SetParam(paramId, get.options[index].text);
+            Dropdown dropdown = transform.Find("Dropdown").gameObject.GetComponent<Dropdown>();
+            debugManager.SetParam(paramId, dropdown.options[index].text);
         }
     }
 }

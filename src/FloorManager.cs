@@ -196,20 +196,20 @@ namespace ObroVik
             this.lastIndex = this.activeLines;
             if (this.landmarksMovedInLastRun)
             {
-                List<FloorLine> list = new List<FloorLine>();
+                List<FloorLine> linesInOrder = new List<FloorLine>();
                 while(lines.Count > 0)
                 {
-                    list.Add(lines.Dequeue());
+                    linesInOrder.Add(lines.Dequeue());
                 }
                 int i = 0;
-                foreach(FloorLine floorLine in list)
+                foreach(FloorLine floorLine in linesInOrder)
                 {
                     lines.Enqueue(floorLine);
                     float position  = this.firstPositionX + (float)i * this.lineIinterval;
                     floorLine.Reposition(position);
                     i++;
                 }
-                list.Clear();
+                linesInOrder.Clear();
             }
             this.landmarksMovedInLastRun = false;
         }

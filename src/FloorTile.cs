@@ -60,12 +60,12 @@ namespace ObroVik
             {
                 Vector3 pPos = (!isFirstTile) ? prevTile.GetExit() : Vector3.zero;
                 Vector3 tPos = this.transform.position;
-                Vector3 vector = transform.Find("TileEntrance").position;
+                Vector3 entrancePos = transform.Find("TileEntrance").position;
                 // Shifts by exit minus entrance: exit at (5,1,0) and entrance at (-2,0,0) move the
                 // tile by (7,1,0).
-                tPos.x += pPos.x - vector.x;
-                tPos.y += pPos.y - vector.y;
-                tPos.z += pPos.z - vector.z;
+                tPos.x += pPos.x - entrancePos.x;
+                tPos.y += pPos.y - entrancePos.y;
+                tPos.z += pPos.z - entrancePos.z;
                 transform.position = tPos;
             }
         }

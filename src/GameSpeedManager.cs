@@ -13,12 +13,12 @@ namespace ObroVik
         private TimeEffect timeEffect;
 
         private float currentTimeScale = 1f;
-        private float pausedTimeScale = 1f, pausedFixedTimeScale = 1f;
+        private float pausedTimeScale = 1f, pausedFixedDeltaTime = 1f;
 
         /// <summary>
         /// The -1 sentinel makes the unscaled step be captured only once, on the first run entry.
         /// </summary>
-        private float baseFixedTimeScale = -1f;
+        private float baseFixedDeltaTime = -1f;
 
         private float graceTimeScale;
 
@@ -27,22 +27,22 @@ namespace ObroVik
         public override void OnRunEnter()
         {
             graceTimeScale = dataHolder.generalData.gameSpeed;
-            if (baseFixedTimeScale == -1f)
+            if (baseFixedDeltaTime == -1f)
             {
-                baseFixedTimeScale = Time.fixedDeltaTime;
+                baseFixedDeltaTime = Time.fixedDeltaTime;
             }
             // The tutorial always starts at half speed, whatever gameSpeed is set to.
             if (Tutorial.IsActive)
             {
                 currentTimeScale = 0.5f;
                 Time.timeScale = currentTimeScale;
-                Time.fixedDeltaTime = baseFixedTimeScale * currentTimeScale;
+                Time.fixedDeltaTime = baseFixedDeltaTime * currentTimeScale;
             }
             else
             {
                 currentTimeScale = dataHolder.generalData.gameSpeed;
                 Time.timeScale = currentTimeScale;
-                Time.fixedDeltaTime = baseFixedTimeScale * currentTimeScale;
+                Time.fixedDeltaTime = baseFixedDeltaTime * currentTimeScale;
             }
         }
 
@@ -53,28 +53,28 @@ namespace ObroVik
         public override void OnRunPause()
         {
             pausedTimeScale = Time.timeScale;
-            pausedFixedTimeScale = Time.fixedDeltaTime;
+            pausedFixedDeltaTime = Time.fixedDeltaTime;
             Time.timeScale = 1f;
-            Time.fixedDeltaTime = baseFixedTimeScale;
+            Time.fixedDeltaTime = baseFixedDeltaTime;
         }
         public override void OnRunResume()
         {
 
             Time.timeScale = pausedTimeScale;
-            Time.fixedDeltaTime = pausedFixedTimeScale;
+            Time.fixedDeltaTime = pausedFixedDeltaTime;
         }
 
         public override void OnRunEnd()
         {
             pausedTimeScale = Time.timeScale;
-            pausedFixedTimeScale = Time.fixedDeltaTime;
+            pausedFixedDeltaTime = Time.fixedDeltaTime;
             Time.timeScale = 1f;
-            Time.fixedDeltaTime = baseFixedTimeScale;
+            Time.fixedDeltaTime = baseFixedDeltaTime;
         }
         public override void OnRunContinue()
         {
             Time.timeScale = pausedTimeScale;
-            Time.fixedDeltaTime = pausedFixedTimeScale;
+            Time.fixedDeltaTime = pausedFixedDeltaTime;
         }
 
         /// <summary>
@@ -84,11 +84,11 @@ namespace ObroVik
         public void SetAttachTimeScale() {
             if (Tutorial.IsActive) {
                 Time.timeScale = dataHolder.generalData.tutorialAttachGameSpeed;
-                Time.fixedDeltaTime = baseFixedTimeScale * dataHolder.generalData.tutorialAttachGameSpeed;
+                Time.fixedDeltaTime = baseFixedDeltaTime * dataHolder.generalData.tutorialAttachGameSpeed;
             }
             else {
                 Time.timeScale = dataHolder.generalData.attachGameSpeed;
-                Time.fixedDeltaTime = baseFixedTimeScale * dataHolder.generalData.attachGameSpeed;
+                Time.fixedDeltaTime = baseFixedDeltaTime * dataHolder.generalData.attachGameSpeed;
             }
         }
 
@@ -104,13 +104,13 @@ namespace ObroVik
                 graceTimeScale = dataHolder.generalData.gameSpeed;
             }
             Time.timeScale = graceTimeScale;
-            Time.fixedDeltaTime = baseFixedTimeScale * graceTimeScale;
+            Time.fixedDeltaTime = baseFixedDeltaTime * graceTimeScale;
         }
         public void SetFirstBounceAfterTutorialTimeScale()
         {
             graceTimeScale = dataHolder.generalData.ftueGraceGameSpeed;
             Time.timeScale = graceTimeScale;
-            Time.fixedDeltaTime = baseFixedTimeScale * graceTimeScale;
+            Time.fixedDeltaTime = baseFixedDeltaTime * graceTimeScale;
         }
     }
 }

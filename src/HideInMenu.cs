@@ -8,10 +8,10 @@ namespace ObroVik
 		private void Start ()
 		{
 			// The target stays visible for 0.2 seconds after start and is then hidden.
-			Invoke ("ActivateTarget", 0.2f);
+			Invoke ("DeactivateTarget", 0.2f);
 		}
 
-		private void ActivateTarget ()
+		private void DeactivateTarget ()
 		{
 			this.target.SetActive (false);
 		}

@@ -297,13 +297,13 @@ namespace ObroVik
 		bool sessionStartRequiredAfterResume = false;
 		bool sessionStartEventPending = false;
 		
-		public void OnPsdkResumed(AppLifeCycleResumeState rs)
+		public void OnPsdkResumed(AppLifeCycleResumeState resumeState)
 		{
-			NativeLog("PSDKWrapper OnPsdkResumed state=" + rs.ToString());
+			NativeLog("PSDKWrapper OnPsdkResumed state=" + resumeState.ToString());
 
 			appIsReadyFlag_psdkResumed = true;
 
-			switch (rs)
+			switch (resumeState)
 			{
 				case AppLifeCycleResumeState.ALCRS_NEW_SESSION:
 				{
@@ -348,7 +348,7 @@ namespace ObroVik
 				}
 				default:
 					{
-						NativeLog("OnPsdkResumed." + rs.ToString());
+						NativeLog("OnPsdkResumed." + resumeState.ToString());
 						TellPsdkAppIsReady();
 						break;
 					}
@@ -590,12 +590,12 @@ namespace ObroVik
 		/// </summary>
 		private string GetGameTimeText()
         {
-            string s = (gameTimeSeconds / 60).ToString();
-            if (s == "300")
+            string minutesText = (gameTimeSeconds / 60).ToString();
+            if (minutesText == "300")
             {
-				s = "300+";
+				minutesText = "300+";
             }
-			return s;
+			return minutesText;
 		}
 
 		public void LogEventRVImpression(string rvType)

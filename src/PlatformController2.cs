@@ -55,7 +55,7 @@ namespace ObroVik
         /// the sprite.
         /// </summary>
         private float centerWidth = 2;
-        private float platformPrevMagnitude;
+        private float platformPrevLocalY;
         private int perfectBounceCount = 0;
         private float lastHitRatio;
         private bool setPositionAfterExit = false;
@@ -87,7 +87,7 @@ namespace ObroVik
             base.OnDestroy();
         }
 
-        private void InputListener_TouchScreen(Vector3 obj)
+        private void InputListener_TouchScreen(Vector3 touchPosition)
         {
             Debug.LogFormat("InputListener_TouchScreen,isPlayeing:{0},isTutor:{1},state:{2}", IsPlaying(), tutorial.IsTutorialIgnoreTouch(), gameFlow.State);
             if (IsPlaying() && !tutorial.IsTutorialIgnoreTouch())
@@ -104,7 +104,7 @@ namespace ObroVik
             }
         }
 
-        private void InputListener_HoldScreen(Vector3 obj)
+        private void InputListener_HoldScreen(Vector3 touchPosition)
         {
             
                 // Lets a finger that is already held take effect once the tutorial stops ignoring
@@ -123,11 +123,11 @@ namespace ObroVik
             // so the platform slows down.
             if (mouseDown && tutorial.IsTutorialIgnoreTouch())
             {
-                InputListener_ReleaseScreen(obj);
+                InputListener_ReleaseScreen(touchPosition);
             }
         }
 
-        private void InputListener_ReleaseScreen(Vector3 obj)
+        private void InputListener_ReleaseScreen(Vector3 touchPosition)
         {
             mouseDown = false;
             if (horizontalState == PlatformHorizontalState.Accelerate || horizontalState == PlatformHorizontalState.MaxSpeed)
@@ -191,7 +191,7 @@ namespace ObroVik
             if (verticalState == PlatformVerticalState.HasBallMoveDown)
             {
                 // The body started coming back up because its y grew since the last step.
-                if (platformRB.transform.localPosition.y > platformPrevMagnitude)
+                if (platformRB.transform.localPosition.y > platformPrevLocalY)
                 {
                     verticalState = PlatformVerticalState.HasBallMoveUp;
                 }
@@ -239,7 +239,7 @@ namespace ObroVik
             platformColors.SetColors_Update();
 
             // Saved after the state checks so the next step can compare against this one.
-            platformPrevMagnitude = platformRB.transform.localPosition.y;
+            platformPrevLocalY = platformRB.transform.localPosition.y;
         }
 
         
@@ -265,7 +265,7 @@ namespace ObroVik
             float avgX = CalcAverageContactPoint(contacts);
 
             verticalState = PlatformVerticalState.HasBallMoveDown;
-            platformPrevMagnitude = platformRB.transform.localPosition.y;
+            platformPrevLocalY = platformRB.transform.localPosition.y;
             // Offset from the platform centre in half-centre-widths: with a width of 2, a contact
             // 1.5 right gives 1.5, a side hit.
             lastHitRatio = (avgX - transform.position.x) / (centerWidth * 0.5f);
@@ -357,7 +357,7 @@ namespace ObroVik
             platformColors.SetColors_OnRunExit();
             horizontalState = PlatformHorizontalState.Static;
             verticalState = PlatformVerticalState.NoBall;
-            platformPrevMagnitude = 0;
+            platformPrevLocalY = 0;
         }
 
         public override void OnRunEnd()

@@ -92,14 +92,14 @@ namespace ObroVik
 
         public void SetValue(int value)
         {
-            int v = 0;
+            int tileIndex = 0;
 
             foreach (SpectrumTile child in tiles)
             {
                 // Tiles go in list order. Zero or less hides all of them, and the tile count or
                 // more shows all.
-                child.gameObject.SetActive(v < value);
-                v++;
+                child.gameObject.SetActive(tileIndex < value);
+                tileIndex++;
             }
         }
 
@@ -130,9 +130,9 @@ namespace ObroVik
                 randomRange.min--;
             }
 
-            int v = randomRange.Random;
-            SetValue(v);
-            prevValue = v;
+            int randomValue = randomRange.Random;
+            SetValue(randomValue);
+            prevValue = randomValue;
         }
 
         public void SetMaxValue()

@@ -66,7 +66,7 @@ namespace ObroVik
 
     		for (int i = 1; i < activeLines + 1; i++)
     		{
-    			CreateAndPlaceFloorLine();
+    			CreateAndPlaceSpectrumLine();
     		}
 
             perfectIndicationRequired = false;
@@ -87,7 +87,7 @@ namespace ObroVik
             Debug.Log("Paralax: speed=" + paralaxSpeed + " reset=" + paralaxIntervalReset + " lineIinterval=" + lineIinterval);
         }
         
-        public void CreateAndPlaceFloorLine()
+        public void CreateAndPlaceSpectrumLine()
     	{
             lastIndex++;
     		GameObject go = (GameObject)Instantiate(spectrumLinePrefab, Vector3.zero, Quaternion.identity);
@@ -150,7 +150,7 @@ namespace ObroVik
                 float newParalaxMove = cameraMoveX * paralaxSpeed;
                 paralaxOffset += newParalaxMove;
 
-                Vector3 posNoZ = transform.position;
+                Vector3 position = transform.position;
 
 		        // Each cycle moves the row reset + reset/speed*speed, the same distance the camera
 		        // moved. With speed 0.5 and lines 2 wide, reset is 10: after the camera moves 20,
@@ -158,15 +158,15 @@ namespace ObroVik
 		        // lines land on existing slots. Only a positive offset ever triggers it.
 		        if (paralaxOffset >= paralaxIntervalReset)
                 {
-                    posNoZ.x += newParalaxMove;
-                    posNoZ.x += paralaxIntervalReset;
+                    position.x += newParalaxMove;
+                    position.x += paralaxIntervalReset;
                     paralaxOffset -= paralaxIntervalReset;
                 }
                 else
                 {
-                    posNoZ.x += newParalaxMove;
+                    position.x += newParalaxMove;
                 }
-                transform.position = posNoZ;
+                transform.position = position;
             }
             cameraPos = cameraTransform.position;
             prevCameraX = cameraPos.x;

@@ -33,10 +33,10 @@ namespace ObroVik
         public void OnEnable()
         {
             // Unity stops coroutines when the object is disabled, so each enable starts a new one.
-            swingCoroutine = StartCoroutine(BreathCoro());
+            swingCoroutine = StartCoroutine(SwingCoro());
         }
 
-        public IEnumerator BreathCoro()
+        public IEnumerator SwingCoro()
         {
             while (true)
             {

@@ -271,9 +271,9 @@ namespace ObroVik
             }
         }
 
-        public void DoStopSFX(SoundId SoundId)
+        public void DoStopSFX(SoundId soundId)
         {
-            var clip = GetSound(SoundId);
+            var clip = GetSound(soundId);
             // Only the first playing source with this clip is stopped.
             var source = sfxAudioSources.FirstOrDefault(x => x.clip == clip && x.isPlaying == true);
             if (source != null)

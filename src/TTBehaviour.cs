@@ -34,17 +34,16 @@ namespace ObroVik
             // GameObject.Find returns only active objects. These objects and the full DebugContent
             // path below must exist and be active when the first instance wakes, or a
             // NullReferenceException follows.
-            GameObject scripts = GameObject.Find("GameServices");
-            GameObject gameManager = GameObject.Find("GameManager");
+            GameObject gameServices = GameObject.Find("GameServices");
 
             dataHolder = Singleton<DataHolder>.Instance;
-            gameFlow = scripts.GetComponent<TTGameFlow>();
-            audioManager = scripts.GetComponent<TTAudioManager>();
+            gameFlow = gameServices.GetComponent<TTGameFlow>();
+            audioManager = gameServices.GetComponent<TTAudioManager>();
             debugManager = GameObject.Find("MenuCanvas").transform
             .Find("MainScreen").transform.Find("MenuHud").Find("DebugPanel")
             .Find("ParamsScroll").Find("Viewport").Find("DebugContent").GetComponent<TTDebugManager>();
-            statisticsManager = scripts.GetComponent<TTStatisticsManager>();
-            gameSpeedManager = scripts.GetComponent<GameSpeedManager>();
+            statisticsManager = gameServices.GetComponent<TTStatisticsManager>();
+            gameSpeedManager = gameServices.GetComponent<GameSpeedManager>();
             platformController = FindObjectOfType<PlatformController2>();
             data = dataHolder.generalData;
 
@@ -226,7 +225,7 @@ namespace ObroVik
         {
             if (IsPlaying())
             {
-                value = (int) ((float)value * 1f);
+                value = (int) (value * 1f);
                 statisticsManager.CountStat("Score", value);
                 // The event starts with a no-op handler, so it can be invoked without a null
                 // check.

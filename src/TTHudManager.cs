@@ -779,11 +779,11 @@ namespace ObroVik
             if (gameoverHud.activeInHierarchy)
             {
                 gameoverHud.transform.Find("Panel").Find("TapToContinueImage").gameObject.SetActive(false);
-                Color skyColor = gameoverHud.transform.Find("Panel").Find("Score").Find("RainbowImage").GetComponent<Image>().color;
+                Color rainbowColor = gameoverHud.transform.Find("Panel").Find("Score").Find("RainbowImage").GetComponent<Image>().color;
                 // The alpha is halved while rate-us is open. CloseRateUsHud doubles it back, so
                 // the two calls must stay paired, or the image fades or brightens each time.
-                skyColor.a /= 2;
-                gameoverHud.transform.Find("Panel").Find("Score").Find("RainbowImage").GetComponent<Image>().color = skyColor;
+                rainbowColor.a /= 2;
+                gameoverHud.transform.Find("Panel").Find("Score").Find("RainbowImage").GetComponent<Image>().color = rainbowColor;
             }
             if (gameFlow.menuState == TTGameFlow.MenuState.Main)
             {
@@ -802,9 +802,9 @@ namespace ObroVik
             if (gameoverHud.activeInHierarchy)
             {
                 gameoverHud.transform.Find("Panel").Find("TapToContinueImage").gameObject.SetActive(true);
-                Color skyColor = gameoverHud.transform.Find("Panel").Find("Score").Find("RainbowImage").GetComponent<Image>().color;
-                skyColor.a *= 2;
-                gameoverHud.transform.Find("Panel").Find("Score").Find("RainbowImage").GetComponent<Image>().color = skyColor;
+                Color rainbowColor = gameoverHud.transform.Find("Panel").Find("Score").Find("RainbowImage").GetComponent<Image>().color;
+                rainbowColor.a *= 2;
+                gameoverHud.transform.Find("Panel").Find("Score").Find("RainbowImage").GetComponent<Image>().color = rainbowColor;
             }
             if (gameFlow.menuStateBeforeRateUs == TTGameFlow.MenuState.Main)
             {
