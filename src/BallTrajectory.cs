@@ -310,7 +310,6 @@ namespace ObroVik
             // A full undecayed reveal takes trajectoryBuildTotalFrames fixed steps.
             trajectoryAlphaKeys[1].time = trajectoryBuildFrame * trajectoryBuildPercentFactor;
             bool endFull = trajectoryAlphaKeys[1].time >= (1.0f - (decayValue * 0.01f));
-            var gak = lr.colorGradient.colorKeys;
             Gradient gradientToCopy = (isBuildRed) ? redGradient : yellowGradient;
             buildupGradient.SetKeys(gradientToCopy.colorKeys, trajectoryAlphaKeys);
             lr.colorGradient = buildupGradient;

@@ -42,9 +42,8 @@ namespace ObroVik
 
         private Vector3[] CreateTrajectory()
         {
-            var euler1 = bounceDirection.transform.eulerAngles;
             // Adds 90 degrees so that a z-rotation of 0 means straight up.
-            bounceAngle = euler1.z + 90;
+            bounceAngle = bounceDirection.transform.eulerAngles.z + 90;
             Debug.Log("bounceAngle=" + bounceAngle);
 
             float xThrow = transform.position.x;  // from

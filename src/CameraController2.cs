@@ -55,8 +55,7 @@ namespace ObroVik
 		void FixedUpdate ()
 		{
 			if (IsPlaying () && centerXInitialized) {
-				Vector3 fix = camera.WorldToViewportPoint (platformTransform.position);
-                platformX = fix.x;
+                platformX = camera.WorldToViewportPoint (platformTransform.position).x;
 
                 if (platformX > dataHolder.generalData.platformGameplayPosition.x)
                 {

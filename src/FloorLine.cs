@@ -56,9 +56,9 @@ namespace ObroVik
         public void AddTile(int tilesCount)
         {
             tiles = GetComponentsInChildren<FloorTile>().ToList();
-            Debug.Log("Found tiles: " + tiles.Count());
+            Debug.Log("Found tiles: " + tiles.Count);
 
-            FloorTile previousTile = tiles.Count() != 0 ? tiles.Last() : null;
+            FloorTile previousTile = tiles.Count != 0 ? tiles.Last() : null;
 
             Vector3 pos = previousTile != null ? previousTile.GetExit() : Vector3.zero;
             int tileIndex = previousTile != null ? previousTile.index : 0;
@@ -91,7 +91,7 @@ namespace ObroVik
         public void ScaleTile(FloorTile tileToScale, float scaleY = 0f)
         {
             tiles = GetComponentsInChildren<FloorTile>().ToList();
-            Debug.Log("Found tiles: " + tiles.Count());
+            Debug.Log("Found tiles: " + tiles.Count);
 
             int tileToScaleIndex = tileToScale.index;
 
@@ -119,7 +119,7 @@ namespace ObroVik
         public void ScaleRecursiveTile(FloorTile tileToScale, float scaleY = 0f)
         {
             tiles = GetComponentsInChildren<FloorTile>().ToList();
-            Debug.Log("Found tiles: " + tiles.Count());
+            Debug.Log("Found tiles: " + tiles.Count);
 
             int tileToScaleIndex = tileToScale.index;
 
@@ -137,7 +137,7 @@ namespace ObroVik
         public void SetNormalColor(Color clr)
         {
             tiles = GetComponentsInChildren<FloorTile>().ToList();
-            Debug.Log("Found tiles: " + tiles.Count());
+            Debug.Log("Found tiles: " + tiles.Count);
 
             foreach (var currTile in tiles)
             {
@@ -148,7 +148,7 @@ namespace ObroVik
         public void SetComboColor(Color clr)
         {
             tiles = GetComponentsInChildren<FloorTile>().ToList();
-            Debug.Log("Found tiles: " + tiles.Count());
+            Debug.Log("Found tiles: " + tiles.Count);
 
             foreach (var currTile in tiles)
             {

@@ -80,7 +80,7 @@ namespace ObroVik
 
                 // Centres the strip on the parent: 20 lines of 2 start at -20 and the last sits at
                 // 18.
-                this.firstPositionX = ((float)activeLines * this.lineIinterval) * -0.5f;
+                this.firstPositionX = (activeLines * this.lineIinterval) * -0.5f;
                 for (int index = 1; index < (this.activeLines + 1); index++)
                 {
                     this.CreateAndPlaceFloorLine();
@@ -163,7 +163,7 @@ namespace ObroVik
         public void CreateAndPlaceFloorLine()
         {
             this.lastIndex++;
-            GameObject lineGO = (GameObject)Instantiate(floorLinePrefab, Vector3.zero, Quaternion.identity);
+            GameObject lineGO = Instantiate(floorLinePrefab, Vector3.zero, Quaternion.identity);
             // worldPositionStays is false, so the line is placed in the parent's local space.
             lineGO.transform.SetParent(this.linesParent, false);
             FloorLine line = lineGO.GetComponent<FloorLine>();
@@ -180,7 +180,7 @@ namespace ObroVik
             this.landmarksMovedInLastRun = true;
             FloorLine lastLine = this.lines.Dequeue();
             this.lines.Enqueue(lastLine);
-            var line_position_x = lastLine.transform.localPosition.x + ((float)this.activeLines * this.lineIinterval);
+            var line_position_x = lastLine.transform.localPosition.x + (this.activeLines * this.lineIinterval);
             lastLine.Reposition(line_position_x);
         }
 
@@ -205,7 +205,7 @@ namespace ObroVik
                 foreach(FloorLine floorLine in linesInOrder)
                 {
                     lines.Enqueue(floorLine);
-                    float position  = this.firstPositionX + (float)i * this.lineIinterval;
+                    float position  = this.firstPositionX + i * this.lineIinterval;
                     floorLine.Reposition(position);
                     i++;
                 }

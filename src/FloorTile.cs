@@ -58,7 +58,7 @@ namespace ObroVik
             bool isFirstTile = prevTile == null;
             if (!isFirstTile)
             {
-                Vector3 pPos = (!isFirstTile) ? prevTile.GetExit() : Vector3.zero;
+                Vector3 pPos = prevTile.GetExit();
                 Vector3 tPos = this.transform.position;
                 Vector3 entrancePos = transform.Find("TileEntrance").position;
                 // Shifts by exit minus entrance: exit at (5,1,0) and entrance at (-2,0,0) move the

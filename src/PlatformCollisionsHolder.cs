@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Linq;
 using ObroVik;
 
 namespace ObroVik
@@ -16,8 +15,7 @@ namespace ObroVik
         {
             // GetComponentsInChildren skips inactive children by default, so their trajectories
             // are left unchanged.
-            BounceDirection[] array = transform.GetComponentsInChildren<BounceDirection>().ToList().ToArray();
-            foreach (BounceDirection bounceDirection in array)
+            foreach (BounceDirection bounceDirection in transform.GetComponentsInChildren<BounceDirection>())
             {
                 bounceDirection.UpdateTrajectory();
             }
@@ -25,8 +23,7 @@ namespace ObroVik
 
         public void ShowHideAllTrajectories()
         {
-            BounceDirection[] array = transform.GetComponentsInChildren<BounceDirection>().ToList().ToArray();
-            foreach (BounceDirection bounceDirection in array)
+            foreach (BounceDirection bounceDirection in transform.GetComponentsInChildren<BounceDirection>())
             {
                 bounceDirection.ShowHideTrajectory();
             }

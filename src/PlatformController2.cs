@@ -253,8 +253,7 @@ namespace ObroVik
 
             for (int i = 0; i < contacts.Length; i++)
             {
-                var cp = contacts[i];
-                avgX += cp.point.x;
+                avgX += contacts[i].point.x;
             }
 
             return avgX / contacts.Length;

@@ -81,8 +81,7 @@ namespace ObroVik
     		SetLineValues();
 
             paralaxIntervalReset = lineIinterval * 5;
-            var cameraPos = cameraTransform.position;
-            prevCameraX = cameraPos.x;
+            prevCameraX = cameraTransform.position.x;
 
             Debug.Log("Paralax: speed=" + paralaxSpeed + " reset=" + paralaxIntervalReset + " lineIinterval=" + lineIinterval);
         }
@@ -90,7 +89,7 @@ namespace ObroVik
         public void CreateAndPlaceSpectrumLine()
     	{
             lastIndex++;
-    		GameObject go = (GameObject)Instantiate(spectrumLinePrefab, Vector3.zero, Quaternion.identity);
+    		GameObject go = Instantiate(spectrumLinePrefab, Vector3.zero, Quaternion.identity);
     		go.transform.SetParent(transform, false);
 
     		SpectrumLine line = go.GetComponent<SpectrumLine>();
@@ -142,8 +141,7 @@ namespace ObroVik
             }
 
             // Calc paralax
-            var cameraPos = cameraTransform.position;
-            float cameraMoveX = cameraPos.x - prevCameraX;
+            float cameraMoveX = cameraTransform.position.x - prevCameraX;
 
             if (cameraMoveX != 0)
             {
@@ -168,8 +166,7 @@ namespace ObroVik
                 }
                 transform.position = position;
             }
-            cameraPos = cameraTransform.position;
-            prevCameraX = cameraPos.x;
+            prevCameraX = cameraTransform.position.x;
         }
 
         /// <summary>
@@ -207,10 +204,9 @@ namespace ObroVik
             remainingQuickRounds = 0;
             SetLineValues();
             paralaxOffset = 0;
-            var cameraPos = cameraTransform.position;
             // The camera position is re-read here so camera moves made outside the run are not
             // applied as parallax on the first frame.
-            prevCameraX = cameraPos.x;
+            prevCameraX = cameraTransform.position.x;
         }
 
         public override void OnRunExit()
