@@ -4,9 +4,10 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// Jobs 1-6 played through the example program on typed commands, as a player would.
+/// The start, a run, pause, a miss and revive, game over and settings, played through the example
+/// program on typed commands, as a player would.
 /// </summary>
-public class JobTests1
+public class RunJobTests
 {
     /// <summary>
     /// What each "show" printed, in order: the lines after its echo up to the next command.

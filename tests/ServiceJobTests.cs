@@ -3,9 +3,10 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// Jobs 7-12, each played from the start on the example's own typed commands, as a player would.
+/// Purchases, social services, the tutorial, the debug panel, the back key and statistics, each
+/// played from the start on the example's own typed commands, as a player would.
 /// </summary>
-public class JobTests2
+public class ServiceJobTests
 {
     /// <summary>
     /// Asserts that the parts are printed in this order.
